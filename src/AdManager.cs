@@ -144,7 +144,7 @@ public class AdManager : MonoBehaviour, IRewardedVideoAdListener, IInterstitialA
         }
     }
 
-    public void ShowInterstitial(string strPlacement, GameObject caller)
+    public void ShowInterstitial(string strPlacement, GameObject caller = null)
     {
         // Stored so retries and the close path reuse the same placement and caller.
         strInterstitialToRetry = strPlacement;
@@ -404,7 +404,7 @@ public class AdManager : MonoBehaviour, IRewardedVideoAdListener, IInterstitialA
     #endregion
 
     #region REWARDED VIDEO
-    public void ShowRewardedVideo(string strPlacement, GameObject caller)
+    public void ShowRewardedVideo(string strPlacement, GameObject caller = null)
     {
             // Stored before any branch so RetryPlacement, ManuallyRewardPlayerForVideo and
             // ClaimReward see this request.

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Canvas: a UI root with nothing to draw.
+namespace UnityEngine
+{
+    public class Canvas : Behaviour { }
+}

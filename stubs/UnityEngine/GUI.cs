@@ -1,0 +1,31 @@
+// Stand-in for UnityEngine.GUI, GUIStyle and TextAnchor: immediate-mode labels recorded per frame.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class GUI
+    {
+        // Texts drawn in the current frame's OnGUI pass.
+        public static readonly List<string> Labels = new List<string>();
+
+        public static void Label(Rect position, string strText) { Labels.Add(strText); }
+        public static void Label(Rect position, string strText, GUIStyle style) { Labels.Add(strText); }
+
+        // Called by the frame step right before OnGUI, so Labels holds only this frame's labels.
+        internal static void BeginFrame() { Labels.Clear(); }
+    }
+
+    public class GUIStyle
+    {
+        public TextAnchor alignment;
+        public int fontSize;
+        public GUIStyleState normal = new GUIStyleState();
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor;
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+}

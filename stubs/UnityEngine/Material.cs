@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.Material: a shader and its float properties, no rendering.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        public Shader shader;
+        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+
+        // For placeholders made by Resources.
+        internal Material() { }
+
+        public Material(Shader shader) { this.shader = shader; name = ""; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            foreach (KeyValuePair<int, float> pair in source.floats)
+                floats[pair.Key] = pair.Value;
+        }
+
+        public void SetFloat(string strName, float fValue) { floats[Shader.PropertyToID(strName)] = fValue; }
+        public void SetFloat(int iNameId, float fValue) { floats[iNameId] = fValue; }
+        public float GetFloat(string strName) { return GetFloat(Shader.PropertyToID(strName)); }
+
+        public float GetFloat(int iNameId)
+        {
+            float fValue;
+            return floats.TryGetValue(iNameId, out fValue) ? fValue : 0f;
+        }
+    }
+}

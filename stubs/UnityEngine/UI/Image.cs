@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.UI.Image: the sprite it shows.
+namespace UnityEngine.UI
+{
+    public class Image : Behaviour
+    {
+        public Sprite sprite;
+    }
+}
