@@ -1,5 +1,5 @@
 // The host's part: sets what the device and the ad/sign-in services answer, builds the scene, then
-// turns typed lines into frames, clicks, touches and contacts (commands in the README / design.md).
+// turns typed lines into frames, clicks, touches and contacts (the commands of design.md).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,27 +25,27 @@ public static class Program
                 bSignIn = args[++i] == "on";
             else
             {
-                Console.WriteLine("usage: example [--data DIR] [--signin on|off]   (then commands on standard input)");
+                Console.WriteLine("usage: example [--data DIR] [--signin on|off], then commands on standard input");
                 return;
             }
         }
-
         Launch(strDataDir, bSignIn);
 
         string strLine;
         while ((strLine = Console.ReadLine()) != null)
         {
-            if (Commands.Words(strLine).Count == 0)
+            List<string> words = Commands.Words(strLine);
+            if (words.Count == 0)
                 continue;
             Console.WriteLine("> " + strLine.Trim());
-            if (Commands.Words(strLine)[0] == "quit")
+            if (words[0] == "quit")
                 break;
             Commands.Execute(strLine);
         }
     }
 
-    /// <summary>Data folder (null keeps the default), ad rewards per placement as the ad dashboard sets
-    /// them, the sign-in answer; then the scene, and one second for the Starts and the logo's shake.</summary>
+    /// <summary>Data folder (null keeps the default), the ad rewards per placement as the ad dashboard sets
+    /// them and the sign-in answer; then the scene, and one second for the Starts and the logo's shake.</summary>
     public static void Launch(string strDataDir, bool bSignIn = false)
     {
         if (strDataDir != null)
@@ -54,16 +54,19 @@ public static class Program
         Appodeal.SetReward("DoubleCoins", 2, "DoubleCoins");
         Appodeal.SetReward("RerollReward", 1, "RerollReward");
         GameServices.SignInAnswer = bSignIn;
-
+        string strSave = System.IO.Path.Combine(Application.persistentDataPath, "ZombiePanicSaveData.txt");
+        bool bSaveFound = System.IO.File.Exists(strSave);
         Scene.Build();
         Host.Run(1f);
+        Console.WriteLine("HOST: save " + strSave + (bSaveFound ? " read" : " not found: first-run defaults written")
+            + "; player " + (Scene.Humans.transform.childCount > 0 ? Scene.PathOf(Scene.Humans.transform.GetChild(0).gameObject) : "missing"));
     }
 }
 
 public static class Commands
 {
-    /// <summary>Runs one typed line and prints what it shows; then the frame ends (destroys) and one more
-    /// frame runs so its effects show. Errors print one line and change nothing.</summary>
+    /// <summary>Runs one typed line, printing what it shows; then the frame's destroys and one more frame,
+    /// so its effects show. A wrong command or path prints one ERROR line and changes nothing.</summary>
     public static void Execute(string strLine)
     {
         List<string> words = Words(strLine);
@@ -76,7 +79,7 @@ public static class Commands
         }
         catch (Exception e)
         {
-            Error(words[0] + ": " + Describe(e));
+            Error(words[0] + ": " + (e is ArgumentException || e is FormatException ? e.Message : Describe(e)));
             return;
         }
         Host.ProcessDestroys();
@@ -86,110 +89,80 @@ public static class Commands
     // True when a frame should follow.
     static bool Run(List<string> words)
     {
-        string strArg(int i) => i < words.Count ? words[i] : throw new ArgumentException("missing argument " + i);
+        string Arg(int i) => i < words.Count ? words[i] : throw new ArgumentException("missing argument " + i + " (see design.md)");
         switch (words[0])
         {
-            case "click":
-                return Click(Object(strArg(1)), strArg(2), words.Count > 3 ? string.Join(" ", words.Skip(3)) : null);
-            case "wait":
-                Host.Run(Float(strArg(1)));
-                return true;
-            case "show":
-                Show(words.Count > 1 ? words[1] : null);
-                return false;
-            case "hit":
-                Hit(Object(strArg(1)), strArg(2), Float(strArg(3)));
-                return true;
+            case "click": Click(Object(Arg(1)), Arg(2), words.Count > 3 ? string.Join(" ", words.Skip(3)) : null); break;
+            case "wait": Host.Run(Float(Arg(1))); break;
+            case "show": Show(words.Count > 1 ? words[1] : null); return false;
+            case "hit": Hit(Object(Arg(1)), Arg(2), Float(Arg(3))); break;
             case "touch":
-            {
-                GameObject target = Object(strArg(1));
-                GameObject other = Object(strArg(2));
-                Collider collider = other.GetComponent<Collider>() ?? other.GetComponentInChildren<Collider>(true);
-                if (collider == null)
-                    throw new ArgumentException("no Collider on " + strArg(2));
-                return Trigger(target, collider);
-            }
-            case "event":
-                Object(strArg(1)).SendMessage(strArg(2));
-                return true;
-            case "drag":
-                Drag(Float(strArg(1)), Float(strArg(2)));
-                return true;
+                GameObject other = Object(Arg(2));
+                Trigger(Object(Arg(1)), other.GetComponent<Collider>() ?? other.GetComponentInChildren<Collider>(true)
+                    ?? throw new ArgumentException("no Collider on " + Arg(2)));
+                break;
+            case "event": Object(Arg(1)).SendMessage(Arg(2)); break;
+            case "drag": Drag(Float(Arg(1)), Float(Arg(2))); break;
             case "tap":
-                Finger(TouchPhase.Began, Float(strArg(1)), Float(strArg(2)));
+                Finger(TouchPhase.Began, Float(Arg(1)), Float(Arg(2)));
                 Host.Step();
-                Finger(TouchPhase.Ended, Float(strArg(1)), Float(strArg(2)));
+                Finger(TouchPhase.Ended, Float(Arg(1)), Float(Arg(2)));
                 Host.Step();
                 Host.SetTouches();
-                return true;
+                break;
             case "key":
-            {
-                KeyCode key = Enum.Parse<KeyCode>(strArg(1), true);
+                KeyCode key = Enum.Parse<KeyCode>(Arg(1), true);
                 Host.SetKey(key, true);
-                Host.Run(Float(strArg(2)));
+                Host.Run(Float(Arg(2)));
                 Host.SetKey(key, false);
-                return true;
-            }
-            case "focus":
-                Host.SetFocus(OnOff(strArg(1)));
-                return true;
-            case "net":
-                Host.SetReachability(OnOff(strArg(1)));
-                return true;
-            case "ad":
-                Appodeal.ViewerSkips = strArg(1) == "skip" ? true : strArg(1) == "finish" ? false : throw new ArgumentException("ad finish|skip");
-                return true;
-            case "signin":
-                GameServices.SignInAnswer = OnOff(strArg(1));
-                return true;
+                break;
+            case "focus": Host.SetFocus(OnOff(Arg(1))); break;
+            case "net": Host.SetReachability(OnOff(Arg(1))); break;
+            case "ad": Appodeal.ViewerSkips = Arg(1) == "skip" || (Arg(1) == "finish" ? false : throw new ArgumentException("ad finish|skip")); break;
+            case "signin": GameServices.SignInAnswer = OnOff(Arg(1)); break;
             default:
                 Error("unknown command '" + words[0] + "' (click wait show hit touch event drag tap key focus net ad signin quit)");
                 return false;
         }
+        return true;
     }
 
-    // ---- click ----
-
-    /// <summary>The component (by type name) on the object, on an ancestor, else anywhere in the scene;
-    /// "GameObject" is the object itself. The method may be private; a Toggle on the object follows a bool ARG
-    /// (or flips when none is given).</summary>
-    static bool Click(GameObject go, string strTarget, string strArg)
+    /// <summary>The component (by type name) on the object, on an ancestor, else anywhere in the scene, as a
+    /// button's OnClick may target any object; "GameObject" is the object itself. The method may be private;
+    /// a Toggle on the object follows a bool ARG (or flips when none is given).</summary>
+    static void Click(GameObject go, string strTarget, string strArg)
     {
         int iDot = strTarget.LastIndexOf('.');
         if (iDot <= 0)
             throw new ArgumentException("expected Component.Method, got '" + strTarget + "'");
         string strType = strTarget.Substring(0, iDot), strMethod = strTarget.Substring(iDot + 1);
-
-        object target = null;
-        if (strType == "GameObject")
-            target = go;
+        object target = strType == "GameObject" ? go : null;
         for (Transform t = go.transform; target == null && t != null; t = t.parent)
             target = t.gameObject.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == strType);
-        // Like a button's OnClick, which may target any object: else the scene's one (active first).
         target ??= Host.SceneObjects().OrderBy(o => o.activeInHierarchy ? 0 : 1)
-            .SelectMany(o => o.GetComponents<Component>()).FirstOrDefault(c => c.GetType().Name == strType);
-        if (target == null)
-            throw new ArgumentException("no " + strType + " on " + Scene.PathOf(go) + ", above it or in the scene");
-        if (!go.activeInHierarchy)
+            .SelectMany(o => o.GetComponents<Component>()).FirstOrDefault(c => c.GetType().Name == strType)
+            ?? throw new ArgumentException("no " + strType + " on " + Scene.PathOf(go) + ", above it or in the scene");
+        if (!go.activeInHierarchy && strType != "GameObject")
             Console.WriteLine("NOTE: " + Scene.PathOf(go) + " is hidden: a player could not click it");
 
         List<MethodInfo> methods = new List<MethodInfo>();
         for (Type type = target.GetType(); type != null; type = type.BaseType)
-            methods.AddRange(type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Where(m => m.Name == strMethod));
+            methods.AddRange(type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic
+                | BindingFlags.DeclaredOnly).Where(m => m.Name == strMethod));
         Toggle toggle = go.GetComponent<Toggle>();
-        MethodInfo method = methods.FirstOrDefault(m => Required(m) == (strArg != null || (toggle != null && IsBoolFirst(m)) ? 1 : 0))
-            ?? methods.FirstOrDefault(m => m.GetParameters().Length >= (strArg != null ? 1 : 0) && Required(m) <= 1);
-        if (method == null)
-            throw new ArgumentException("no method " + strType + "." + strMethod + (strArg != null ? " taking an argument" : " without arguments"));
+        bool BoolFirst(MethodInfo m) => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(bool);
+        int Required(MethodInfo m) => m.GetParameters().Count(p => !p.HasDefaultValue);
+        MethodInfo method = methods.FirstOrDefault(m => Required(m) == (strArg != null || (toggle != null && BoolFirst(m)) ? 1 : 0))
+            ?? methods.FirstOrDefault(m => m.GetParameters().Length >= (strArg != null ? 1 : 0) && Required(m) <= 1)
+            ?? throw new ArgumentException("no method " + strTarget + (strArg != null ? " taking an argument" : " without arguments"));
 
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = parameters.Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray();
         if (parameters.Length > 0 && (strArg != null || Required(method) > 0))
         {
-            if (strArg == null && toggle != null && IsBoolFirst(method))
+            if (strArg == null && toggle != null && BoolFirst(method))
                 strArg = (!toggle.isOn).ToString();
-            values[0] = Arg(strArg ?? throw new ArgumentException(strTarget + " needs an argument"), parameters[0].ParameterType);
+            values[0] = Convert(strArg ?? throw new ArgumentException(strTarget + " needs an argument"), parameters[0].ParameterType);
             if (toggle != null && values[0] is bool bOn)
                 toggle.isOn = bOn;
         }
@@ -201,19 +174,12 @@ public static class Commands
         {
             Error(strTarget + " threw " + Describe(e.InnerException));
         }
-        return true;
     }
 
-    static int Required(MethodInfo m) { return m.GetParameters().Count(p => !p.HasDefaultValue); }
-
-    static bool IsBoolFirst(MethodInfo m) { return m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(bool); }
-
-    static object Arg(string strArg, Type type)
+    static object Convert(string strArg, Type type)
     {
-        if (type == typeof(string))
-            return strArg;
         if (type == typeof(bool))
-            return strArg == "on" || strArg == "1" || bool.Parse(strArg == "off" || strArg == "0" ? "false" : strArg);
+            return strArg == "on" || strArg == "1" || (strArg == "off" || strArg == "0" ? false : bool.Parse(strArg));
         if (type.IsEnum)
             return Enum.Parse(type, strArg, true);
         if (type == typeof(GameObject))
@@ -223,31 +189,29 @@ public static class Commands
         return System.Convert.ChangeType(strArg, type, CultureInfo.InvariantCulture);
     }
 
-    // ---- contacts ----
-
     /// <summary>A projectile with that tag, a trigger collider and the matching damage script touches the object.</summary>
     static void Hit(GameObject target, string strTag, float fDamage)
     {
+        Type type = strTag == "Bullet" ? typeof(Projectile) : strTag == "PiercingBullet" ? typeof(PiercingProjectile)
+            : strTag == "BulletSpecial" ? typeof(GrenadeExplosion) : throw new ArgumentException("hit PATH Bullet|PiercingBullet|BulletSpecial DAMAGE");
         GameObject projectile = new GameObject("Projectile_" + strTag);
         projectile.tag = strTag;
         projectile.transform.position = target.transform.position;
         BoxCollider collider = projectile.AddComponent<BoxCollider>();
         collider.isTrigger = true;
-        switch (strTag)
+        Scene.Set(projectile.AddComponent(type), "fDamage", fDamage);
+        try
         {
-            case "Bullet": projectile.AddComponent<Projectile>().fDamage = fDamage; break;
-            case "PiercingBullet": projectile.AddComponent<PiercingProjectile>().fDamage = fDamage; break;
-            case "BulletSpecial": projectile.AddComponent<GrenadeExplosion>().fDamage = fDamage; break;
-            default:
-                UnityEngine.Object.DestroyImmediate(projectile);
-                throw new ArgumentException("hit PATH Bullet|PiercingBullet|BulletSpecial DAMAGE");
+            Trigger(target, collider);
         }
-        Trigger(target, collider);
-        UnityEngine.Object.Destroy(projectile);
+        finally
+        {
+            UnityEngine.Object.Destroy(projectile);
+        }
     }
 
     /// <summary>OnTriggerEnter(collider) to each script of an active object, as a physics contact would.</summary>
-    static bool Trigger(GameObject target, Collider collider)
+    static void Trigger(GameObject target, Collider collider)
     {
         if (!target.activeInHierarchy)
             throw new ArgumentException(Scene.PathOf(target) + " is inactive: nothing touches it");
@@ -255,32 +219,27 @@ public static class Commands
         {
             MethodInfo method = null;
             for (Type type = behaviour.GetType(); method == null && type != null; type = type.BaseType)
-                method = type.GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                    null, new[] { typeof(Collider) }, null);
-            if (method == null || behaviour == null)
-                continue;
+                method = type.GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
+                    | BindingFlags.DeclaredOnly, null, new[] { typeof(Collider) }, null);
             try
             {
-                method.Invoke(behaviour, new object[] { collider });
+                method?.Invoke(behaviour, new object[] { collider });
             }
             catch (TargetInvocationException e)
             {
                 Error(behaviour.GetType().Name + ".OnTriggerEnter threw " + Describe(e.InnerException));
             }
         }
-        return true;
     }
 
-    // ---- fingers ----
-
+    // Began at X0, five Moved frames toward X1, Ended at X1, then no finger.
     static void Drag(float fX0, float fX1)
     {
-        const int iMoves = 5;
         Finger(TouchPhase.Began, fX0, Screen.height / 2f);
         Host.Step();
-        for (int i = 1; i <= iMoves; i++)
+        for (int i = 1; i <= 5; i++)
         {
-            Finger(TouchPhase.Moved, fX0 + (fX1 - fX0) * i / iMoves, Screen.height / 2f, (fX1 - fX0) / iMoves);
+            Finger(TouchPhase.Moved, fX0 + (fX1 - fX0) * i / 5f, Screen.height / 2f, (fX1 - fX0) / 5f);
             Host.Step();
         }
         Finger(TouchPhase.Ended, fX1, Screen.height / 2f);
@@ -293,26 +252,19 @@ public static class Commands
         Host.SetTouches(new Touch { position = new Vector2(fX, fY), deltaPosition = new Vector2(fDeltaX, 0f), phase = phase, fingerId = 0 });
     }
 
-    // ---- show ----
-
     /// <summary>The active objects under PATH (all roots by default), indented by depth, with their texts,
-    /// toggles and animator state; then the GUI labels of the last frame.</summary>
+    /// toggles, animator state and (for instantiated objects) position; then the last frame's GUI labels.</summary>
     static void Show(string strPath)
     {
         StringBuilder sb = new StringBuilder();
-        if (strPath == null)
-        {
-            foreach (GameObject go in Host.SceneObjects().Where(go => go.transform.parent == null))
-                Show(go, 0, sb);
-        }
+        GameObject go = strPath == null ? null : Object(strPath);
+        if (go == null)
+            foreach (GameObject root in Host.SceneObjects().Where(o => o.transform.parent == null))
+                Show(root, 0, sb);
+        else if (!go.activeInHierarchy)
+            sb.AppendLine(Scene.PathOf(go) + " (inactive)");
         else
-        {
-            GameObject go = Object(strPath);
-            if (!go.activeInHierarchy)
-                sb.AppendLine(Scene.PathOf(go) + " (inactive)");
-            else
-                Show(go, 0, sb);
-        }
+            Show(go, 0, sb);
         foreach (string strLabel in GUI.Labels)
             sb.AppendLine("GUI: " + strLabel);
         Console.Write(sb.ToString());
@@ -324,13 +276,13 @@ public static class Commands
             return;
         sb.Append(' ', iDepth * 2).Append(go.name);
         if (go.name.EndsWith("(Clone)"))
-        {
-            Vector3 v = go.transform.position;
-            sb.Append(FormattableString.Invariant($" @({v.x:0.#}, {v.y:0.#}, {v.z:0.#})"));
-        }
+            sb.Append(FormattableString.Invariant($" @({go.transform.position.x:0.#}, {go.transform.position.y:0.#}, {go.transform.position.z:0.#})"));
         Text text = go.GetComponent<Text>();
         if (text != null)
-            sb.Append(": \"").Append(Shorten(text.text)).Append('"');
+        {
+            string str = (text.text ?? "").Replace("\n", " / ");
+            sb.Append(": \"").Append(str.Length > 90 ? str.Substring(0, 87) + "..." : str).Append('"');
+        }
         Toggle toggle = go.GetComponent<Toggle>();
         if (toggle != null)
             sb.Append(toggle.isOn ? " [on]" : " [off]");
@@ -349,15 +301,7 @@ public static class Commands
             Show(go.transform.GetChild(i).gameObject, iDepth + 1, sb);
     }
 
-    static string Shorten(string str)
-    {
-        str = (str ?? "").Replace("\n", " / ");
-        return str.Length > 90 ? str.Substring(0, 87) + "..." : str;
-    }
-
-    // ---- words ----
-
-    /// <summary>Words of a line; "double quotes" keep spaces, '#' at a word's start begins a comment.</summary>
+    /// <summary>Words of a line; "double quotes" keep spaces; '#' at a word's start begins a comment.</summary>
     public static List<string> Words(string strLine)
     {
         List<string> words = new List<string>();
@@ -365,29 +309,32 @@ public static class Commands
         bool bQuoted = false;
         foreach (char c in strLine ?? "")
         {
-            if (c == '"') { bQuoted = !bQuoted; word ??= new StringBuilder(); continue; }
-            if (!bQuoted && char.IsWhiteSpace(c))
+            if (c == '"')
             {
-                if (word != null) words.Add(word.ToString());
-                word = null;
-                continue;
+                bQuoted = !bQuoted;
+                word ??= new StringBuilder();
             }
-            if (!bQuoted && c == '#' && word == null)
+            else if (!bQuoted && char.IsWhiteSpace(c))
+            {
+                if (word != null)
+                    words.Add(word.ToString());
+                word = null;
+            }
+            else if (!bQuoted && c == '#' && word == null)
                 break;
-            (word ??= new StringBuilder()).Append(c);
+            else
+                (word ??= new StringBuilder()).Append(c);
         }
-        if (word != null) words.Add(word.ToString());
+        if (word != null)
+            words.Add(word.ToString());
         return words;
     }
 
-    static GameObject Object(string strPath)
-    {
-        return Scene.Find(strPath) ?? throw new ArgumentException("no object at '" + strPath + "'");
-    }
+    static GameObject Object(string strPath) => Scene.Find(strPath) ?? throw new ArgumentException("no object at '" + strPath + "'");
 
-    static float Float(string str) { return float.Parse(str, CultureInfo.InvariantCulture); }
+    static float Float(string str) => float.Parse(str, CultureInfo.InvariantCulture);
 
-    static bool OnOff(string str) { return str == "on" ? true : str == "off" ? false : throw new ArgumentException("expected on|off, got '" + str + "'"); }
+    static bool OnOff(string str) => str == "on" || (str == "off" ? false : throw new ArgumentException("expected on|off, got '" + str + "'"));
 
     static string Describe(Exception e)
     {
@@ -395,5 +342,5 @@ public static class Commands
         return e.GetType().Name + ": " + e.Message + (strWhere.Length > 0 ? " (" + strWhere + ")" : "");
     }
 
-    static void Error(string strWhat) { Console.WriteLine("ERROR: " + strWhat); }
+    static void Error(string strWhat) => Console.WriteLine("ERROR: " + strWhat);
 }

@@ -1,7 +1,6 @@
 // The game's scene built in code (there is no scene file): one object per manager, the UI with the
 // child order the scripts index, serialized fields wired by reflection, prefabs and assets from Resources.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -11,306 +10,268 @@ using UnityStandardAssets.CrossPlatformInput;
 
 public static class Scene
 {
-    // Objects a test may want to reach without a path walk.
-    public static GameObject Root, UI, Home, Scoring, CharacterSelectUI, InGame, DeathScreen, ReviveScreen, Shop,
-        PowerUps, LootboxScreen, PauseMenu, Countdown, Settings, Notifications, GDPR, Humans, Zombies, Wheel;
+    // Objects a test may want without a path walk (paths: /tmp/plan/scene.md).
+    public static GameObject Root, UI, Home, Scoring, InGame, DeathScreen, ReviveScreen, Shop, PowerUps, LootboxScreen,
+        PauseMenu, Countdown, Settings, Notifications, GDPR, Humans, Zombies, Wheel;
     public static SaveData saveData;
 
-    /// <summary>Builds everything under an inactive root, then activates it so every Awake sees its fields set.
-    /// Hierarchy order is wake order: GameSceneManager comes first (its Start loads the save), then what
-    /// other Awakes read (save manager, camera, wave spawner, environment loader).</summary>
+    /// <summary>Builds everything under an inactive root, then activates it, so every Awake sees its fields.
+    /// Hierarchy order is wake (and first Start) order: GameSceneManager first (its Start loads the save),
+    /// then what other Awakes read (save manager, camera, wave spawner, environment loader).</summary>
     public static void Build()
     {
         Root = Make("Scene", null, false);
-        Transform root = Root.transform;
         saveData = Resources.Load<SaveData>("SaveData");
         if (saveData == null) Warn("missing Resources/SaveData");
 
-        // ---- Managers the others read while waking ----
-        GameObject gameManager = Make("GameManager", root);
+        GameObject gameManager = Make("GameManager", Root);
         GameSceneManager gameSceneManager = Add<GameSceneManager>(gameManager);
-        Add<SaveManager>(gameManager, ("saveData", saveData), ("bUnlockAllItems", false));
+        Add<SaveManager>(gameManager, ("saveData", saveData));
 
-        GameObject cameraPivot = Make("CameraPivot", root);
-        Animator animCameraPivot = Add<Animator>(cameraPivot);
-        GameObject mainCamera = Make("MainCamera", cameraPivot.transform);
+        GameObject cameraPivot = Make("CameraPivot", Root);
+        GameObject mainCamera = Make("MainCamera", cameraPivot);
         mainCamera.tag = "MainCamera";
         mainCamera.transform.localPosition = new Vector3(0f, 30f, -30f);
         Add<Camera>(mainCamera);
-        Animator animMainCamera = Add<Animator>(mainCamera);
 
-        Add<PoolManager>(Make("PoolManager", root));
+        Add<PoolManager>(Make("PoolManager", Root));
 
-        // The wave spawner's children are its four sub spawners, child i facing direction i.
-        GameObject waveSpawner = Make("WaveSpawner", root);
-        Zombies = Make("Zombies", root);
+        // Four sub spawners, child i facing direction i, two spawn points each with an inactive FX marker.
+        GameObject waveSpawner = Make("WaveSpawner", Root);
+        Zombies = Make("Zombies", Root);
         for (int i = 0; i < 4; i++)
         {
-            GameObject sub = Make("SubSpawner" + i, waveSpawner.transform);
+            GameObject sub = Make("SubSpawner" + i, waveSpawner);
             sub.transform.localRotation = Quaternion.Euler(0f, 90f * i, 0f);
             Transform[] points = new Transform[2];
             for (int j = 0; j < 2; j++)
             {
-                points[j] = Make("SpawnPoint" + j, sub.transform).transform;
+                points[j] = Make("SpawnPoint" + j, sub).transform;
                 points[j].localPosition = new Vector3(j == 0 ? -8f : 8f, 0f, 45f);
-                Make("SpawnFX", points[j], false);
+                Make("SpawnFX", points[j].gameObject, false);
             }
             Add<WaveSubSpawner>(sub, ("iDirection", i), ("transformSpawnPositions", points));
         }
-        Add<WaveSpawner>(waveSpawner,
-            ("gameobjZombie", new[] { "Zombies/Zombie_Standard", "Zombies/Zombie_Charger", "Zombies/Zombie_Explosive", "Zombies/Zombie_Heavy", "Zombies/Zombie_Thrower" }),
-            ("transformZombieParent", Zombies.transform), ("iZombieSpawnRates", new[] { 59, 71, 81, 91, 99 }),
-            ("iZombiesFirstWave", 8), ("iZombiesAddedPerWave", 4), ("fSpawnSpeedUpPerWave", 0.005f), ("fMaxSpawnSpeedUp", 0.06f));
+        Add<WaveSpawner>(waveSpawner, ("gameobjZombie", new[] { "Zombies/Zombie_Standard", "Zombies/Zombie_Charger",
+            "Zombies/Zombie_Explosive", "Zombies/Zombie_Heavy", "Zombies/Zombie_Thrower" }),
+            ("transformZombieParent", Zombies), ("iZombieSpawnRates", new[] { 59, 71, 81, 91, 99 }));
 
-        GameObject environmentLoader = Make("EnvironmentLoader", root);
-        // FireWallParent / Pivot / FireWall (inactive; its child 0 the wall), the exit seals beside it.
-        GameObject fireWallParent = Make("FireWallParent", root);
-        GameObject pivot = Make("Pivot", fireWallParent.transform);
-        GameObject fireWall = Make("FireWall", pivot.transform, false);
+        // FireWallParent/Pivot/FireWall (inactive, its child 0 the wall), the exit seals beside it.
+        GameObject environmentLoader = Make("EnvironmentLoader", Root);
+        GameObject fireWallParent = Make("FireWallParent", Root);
+        GameObject pivot = Make("Pivot", fireWallParent);
+        GameObject fireWall = Make("FireWall", pivot, false);
         fireWall.tag = "FireWall";
         Add<BoxCollider>(fireWall, ("isTrigger", true));
-        Add<Renderer>(Make("Wall", fireWall.transform));
-        GameObject sealLeft = Make("ExitSealLeft", pivot.transform, false);
-        GameObject sealRight = Make("ExitSealRight", pivot.transform, false);
+        Add<Renderer>(Make("Wall", fireWall));
         Add<FireWall>(fireWall, ("iFieldLength", 200), ("fSpeed", 2f), ("fInitialWidth", 40f),
-            ("gameobjExitSealLeft", sealLeft), ("gameobjExitSealRight", sealRight));
-        GameObject navMesh = Make("NavMesh", root);
-        GameObject floorKillBox = Make("FloorKillBox", root);
-        floorKillBox.transform.localPosition = new Vector3(0f, -5f, 0f);
-        BoxCollider killBox = Add<BoxCollider>(floorKillBox, ("isTrigger", true));
-        Add<EnvironmentLoader>(environmentLoader,
-            ("prefabLevels", new[] { "Levels/Level_Start", "Levels/Level_Cross", "Levels/Level_TEast", "Levels/Level_TWest", "Levels/Level_StraightX", "Levels/Level_StraightZ" }),
-            // Open sides by direction bit (1 +z, 2 +x, 4 -z, 8 -x), as the levels' fog walls show.
-            ("iLevelExitMasks", new[] { 11, 15, 7, 13, 10, 5 }), ("fLevelSpacing", 100f), ("fFireWallBackOffset", 50f),
-            ("transformFireWallParent", fireWallParent.transform), ("gameobjNavMesh", navMesh), ("colliderFloorKillBox", killBox),
+            ("gameobjExitSealLeft", Make("ExitSealLeft", pivot, false)), ("gameobjExitSealRight", Make("ExitSealRight", pivot, false)));
+        GameObject floorKillBox = Make("FloorKillBox", Root);
+        Add<BoxCollider>(floorKillBox, ("isTrigger", true));
+        Add<EnvironmentLoader>(environmentLoader, ("prefabLevels", new[] { "Levels/Level_Start", "Levels/Level_Cross",
+            "Levels/Level_TEast", "Levels/Level_TWest", "Levels/Level_StraightX", "Levels/Level_StraightZ" }),
+            // Open sides by direction bit (1 +z, 2 +x, 4 -z, 8 -x), as each level's fog walls show.
+            ("iLevelExitMasks", new[] { 11, 15, 7, 13, 10, 5 }), ("transformFireWallParent", fireWallParent),
+            ("gameobjNavMesh", Make("NavMesh", Root)), ("colliderFloorKillBox", floorKillBox),
             ("prefabFog", "Effects/Fog"), ("prefabCloudBurst", "Effects/CloudBurst"),
             ("spawnableFish", new[] { "Fish/Fish_Goldfish", "Fish/Fish_Koi" }),
             ("spawnableWeapons", new[] { "Weapons/Pickup_Pistol", "Weapons/Pickup_Shotgun" }));
-        GameObject playerTarget = Make("PlayerMovementTarget", root);
+        GameObject playerTarget = Make("PlayerMovementTarget", Root);
 
-        // Characters/Humans is where CharacterSelect finds the player's parent.
-        GameObject characters = Make("Characters", root);
-        Humans = Make("Humans", characters.transform);
-        GameObject lootboxParent = Make("LootboxParent", characters.transform);
-        GameObject charStage = Make("CharSelectStage", characters.transform);
-        GameObject charRow = Make("Row", charStage.transform);
-        GameObject skinStage = Make("SkinSelectStage", characters.transform);
-        GameObject skinRow = Make("Row", skinStage.transform);
-        // The template each avatar copies for its cosmetics (five anchors); kept out of sight.
-        GameObject templates = Make("Templates", characters.transform, false);
-        GameObject customisationTarget = Make("CustomisationTarget", templates.transform);
+        // Characters/Humans is where CharacterSelect finds the player's parent; the stages hold the carousels.
+        GameObject characters = Make("Characters", Root);
+        Humans = Make("Humans", characters);
+        GameObject lootboxParent = Make("LootboxParent", characters);
+        GameObject charStage = Make("CharSelectStage", characters), charRow = Make("Row", charStage);
+        GameObject skinStage = Make("SkinSelectStage", characters), skinRow = Make("Row", skinStage);
+        // The template each avatar copies for its cosmetics (five anchors), kept out of sight.
+        GameObject customisationTarget = Make("CustomisationTarget", Make("Templates", characters, false));
         foreach (string strAnchor in new[] { "Head", "Face", "Hand", "Back", "FX" })
-            Make(strAnchor, customisationTarget.transform);
+            Make(strAnchor, customisationTarget);
 
-        GameObject weaponManager = Make("WeaponManager", root);
+        GameObject weaponManager = Make("WeaponManager", Root);
         Add<AudioSource>(weaponManager);
         Add<AudioPlayer>(weaponManager);
         Add<WeaponManager>(weaponManager, ("sfxEnemyHit", "Audio/EnemyHit"));
 
-        GameObject bgMusic = Make("BGMusic", root);
+        GameObject bgMusic = Make("BGMusic", Root);
         Add<AudioSource>(bgMusic);
-        Add<BGMusic>(bgMusic, ("bgMusicMainMenu", "Audio/Music_MainMenu"), ("bgMusicPaused", "Audio/Music_Paused"), ("bgMusicInGame", "Audio/Music_InGame"));
+        Add<BGMusic>(bgMusic, ("bgMusicMainMenu", "Audio/Music_MainMenu"), ("bgMusicPaused", "Audio/Music_Paused"),
+            ("bgMusicInGame", "Audio/Music_InGame"));
 
-        // ---- UI (the main canvas; the consent dialogue hides it as the home screen's parent) ----
-        UI = Make("UI", root);
-        Transform ui = UI.transform;
+        // ---- UI: the main canvas (the consent dialogue hides it as the home screen's parent) ----
+        UI = Make("UI", Root);
         Add<Canvas>(UI);
 
-        Home = Make("Home", ui);
-        Label("PlayButton", Home.transform, "TAP TO PLAY");
-        Label("ShopButton", Home.transform, "SHOP");
-        Label("PowerUpsButton", Home.transform, "POWER-UPS");
-        RectTransform leaderboardButton = (RectTransform)Make("LeaderboardButton", Home.transform, true, true).transform;
-        Add<Text>(leaderboardButton.gameObject, ("text", "LEADERBOARD"));
-        GameObject lootboxButton = Label("LootboxButton", Home.transform, "CHESTS").gameObject;
+        Home = Make("Home", UI);
+        Label("PlayButton", Home, "TAP TO PLAY");
+        Label("ShopButton", Home, "SHOP");
+        Label("PowerUpsButton", Home, "POWER-UPS");
+        GameObject leaderboardButton = Label("LeaderboardButton", Home, "LEADERBOARD", true, true);
+        GameObject lootboxButton = Label("LootboxButton", Home, "CHESTS");
         Add<Animator>(lootboxButton);
         Add<GoToLootboxScreenButton>(lootboxButton);
-        Label("SettingsButton", Home.transform, "SETTINGS");
-        GameObject rewardedAdContent = Make("RewardedAdContent", Home.transform);
-        GameObject offer = Make("Offer", rewardedAdContent.transform, false);
-        Label("Text", offer.transform, "WATCH AN AD FOR BONUS COINS");
-        Label("Button", offer.transform, "WATCH");
+        Label("SettingsButton", Home, "SETTINGS");
+        GameObject rewardedAdContent = Make("RewardedAdContent", Home);
+        GameObject offer = Make("Offer", rewardedAdContent, false);
+        Label("Text", offer, "WATCH AN AD FOR BONUS COINS");
+        Label("Button", offer, "WATCH");
         Add<RewardedAdContent>(rewardedAdContent);
 
-        Scoring = Make("Scoring", ui);
-        Text textCoinStash = Label("CoinStash", Scoring.transform, "0");
-        GameObject mainMenuScore = Make("MainMenuScore", Scoring.transform);
-        Text textHighScore = Label("HighScore", mainMenuScore.transform, "0");
-        GameObject inGameScore = Make("InGameScore", Scoring.transform, false);
-        Text textScore = Label("Score", inGameScore.transform, "0");
-        Text textWave = Label("Wave", inGameScore.transform, "0");
+        Scoring = Make("Scoring", UI);
+        GameObject coinStash = Label("CoinStash", Scoring, "0");
+        GameObject mainMenuScore = Make("MainMenuScore", Scoring), highScore = Label("HighScore", mainMenuScore, "0");
+        GameObject inGameScore = Make("InGameScore", Scoring, false);
+        Set(gameSceneManager, "textPlayerScore", Label("Score", inGameScore, "0"));
+        Set(gameSceneManager, "textWaveNumber", Label("Wave", inGameScore, "0"));
 
         // Home-screen select buttons and the three carousels' controls.
-        CharacterSelectUI = Make("CharacterSelect", ui);
-        Transform cs = CharacterSelectUI.transform;
-        RectTransform charSelectButton = (RectTransform)Make("CharSelectButton", cs, true, true).transform;
-        Add<Text>(charSelectButton.gameObject, ("text", "CHARACTERS"));
-        Label("SkinSelectButton", cs, "SKINS");
-        RectTransform envSelectButton = (RectTransform)Make("EnvSelectButton", cs, true, true).transform;
-        Add<Text>(envSelectButton.gameObject, ("text", "MAPS"));
-        Transform charCarousel = Make("CharacterCarousel", cs).transform;
-        Text textCharName = Label("Name", charCarousel, "");
-        GameObject charSelectBtn = Label("SelectButton", charCarousel, "SELECT", false).gameObject;
-        GameObject charLockedBtn = Label("LockedSelectButton", charCarousel, "LOCKED", false).gameObject;
-        GameObject charCancelBtn = Label("CancelButton", charCarousel, "CANCEL", false).gameObject;
-        Toggle toggleRandomChar = Tog("RandomToggle", charCarousel);
-        GameObject charPreventEscape = Make("PreventEscape", charCarousel, false);
-        Transform skinCarousel = Make("SkinCarousel", cs).transform;
-        Text textSkinName = Label("Name", skinCarousel, "");
-        GameObject skinSelectBtn = Label("SelectButton", skinCarousel, "SELECT", false).gameObject;
-        GameObject skinCancelBtn = Label("CancelButton", skinCarousel, "CANCEL", false).gameObject;
-        Toggle toggleRandomSkin = Tog("RandomToggle", skinCarousel);
-        GameObject skinPreventEscape = Make("PreventEscape", skinCarousel, false);
-        Transform envCarousel = Make("EnvironmentCarousel", cs).transform;
-        GameObject envOptions = Make("Options", envCarousel);
-        GameObject envSelectBtn = Label("SelectButton", envCarousel, "SELECT", false).gameObject;
-        Toggle toggleRandomEnv = Tog("RandomToggle", envCarousel);
+        GameObject charSelectUI = Make("CharacterSelect", UI);
+        GameObject charSelectButton = Label("CharSelectButton", charSelectUI, "CHARACTERS", true, true);
+        Label("SkinSelectButton", charSelectUI, "SKINS");
+        GameObject envSelectButton = Label("EnvSelectButton", charSelectUI, "MAPS", true, true);
+        GameObject charCarousel = Make("CharacterCarousel", charSelectUI);
+        GameObject skinCarousel = Make("SkinCarousel", charSelectUI);
+        GameObject envCarousel = Make("EnvironmentCarousel", charSelectUI);
+        foreach (GameObject carousel in new[] { charCarousel, skinCarousel })
+        {
+            Label("Name", carousel, "");
+            Label("SelectButton", carousel, "SELECT", false);
+            if (carousel == charCarousel) Label("LockedSelectButton", carousel, "LOCKED", false);
+            Label("CancelButton", carousel, "CANCEL", false);
+            Tog("RandomToggle", carousel);
+            Make("PreventEscape", carousel, false);
+        }
+        Make("Options", envCarousel);
+        Label("SelectButton", envCarousel, "SELECT", false);
+        Tog("RandomToggle", envCarousel);
 
         // In-game HUD: UIManager.Start moves children 0 and 1 on narrow screens.
-        InGame = Make("InGame", ui, false);
-        Label("PauseButton", InGame.transform, "PAUSE");
-        Label("WeaponButton", InGame.transform, "FIRE");
+        InGame = Make("InGame", UI, false);
+        Label("PauseButton", InGame, "PAUSE");
+        Label("FireButton", InGame, "FIRE");
 
         // Death screen: child 1 restart button, child 2 stats (wave/0, score/0, coins/2), child 3 banners.
-        DeathScreen = Make("DeathScreen", ui, false);
-        Transform ds = DeathScreen.transform;
-        Label("Title", ds, "GAME OVER");
-        Label("RestartButton", ds, "RESTART", false);
-        Transform stats = Make("Stats", ds).transform;
-        Label("Value", Make("Wave", stats).transform, "0");
-        Label("Value", Make("Score", stats).transform, "0");
-        Transform coins = Make("Coins", stats).transform;
+        DeathScreen = Make("DeathScreen", UI, false);
+        Label("Title", DeathScreen, "GAME OVER");
+        Label("RestartButton", DeathScreen, "RESTART", false);
+        GameObject stats = Make("Stats", DeathScreen);
+        Label("Value", Make("Wave", stats), "0");
+        Label("Value", Make("Score", stats), "0");
+        GameObject coins = Make("Coins", stats);
         Label("Label", coins, "COINS");
         Make("Icon", coins);
         Label("Value", coins, "0");
-        Make("Banners", ds);
+        Make("Banners", DeathScreen);
 
-        ReviveScreen = Make("ReviveScreen", ui, false);
+        ReviveScreen = Make("ReviveScreen", UI, false);
         Add<Animator>(ReviveScreen);
-        Label("Title", ReviveScreen.transform, "REVIVE?");
-        Label("AcceptButton", ReviveScreen.transform, "REVIVE");
-        Label("DeclineButton", ReviveScreen.transform, "NO THANKS");
+        Label("Title", ReviveScreen, "REVIVE?");
+        Label("AcceptButton", ReviveScreen, "REVIVE");
+        Label("DeclineButton", ReviveScreen, "NO THANKS");
 
         // Shop: child 2 / child 1 (scroll view, ScrollViewItemScaler) / child 0 the item list.
-        Shop = Make("Shop", ui, false);
-        Transform shop = Shop.transform;
-        Label("Title", shop, "SHOP");
-        Label("BackButton", shop, "BACK");
-        Transform itemArea = Make("ItemArea", shop).transform;
+        Shop = Make("Shop", UI, false);
+        Label("Title", Shop, "SHOP");
+        Label("BackButton", Shop, "BACK");
+        GameObject itemArea = Make("ItemArea", Shop);
         Make("Frame", itemArea);
-        GameObject scrollView = Make("ScrollView", itemArea);
-        GameObject items = Make("Items", scrollView.transform);
+        GameObject scrollView = Make("ScrollView", itemArea), items = Make("Items", scrollView);
         Add<ScrollViewItemScaler>(scrollView, ("fMinimumItemScale", 0.8f), ("fScaleDistance", 800f));
-        GameObject itemDetails = Make("ItemDetails", shop, false);
-        Text textDetailShadow = Label("DescriptionShadow", itemDetails.transform, "");
-        Text textDetail = Label("Description", itemDetails.transform, "");
-        Label("RestoreButton", shop, "RESTORE PURCHASES");
-        GameObject loadingItems = Label("LoadingItems", shop, "LOADING...", false).gameObject;
-        GameObject loadingItemsFailed = Label("LoadingItemsFailed", shop, "THE SHOP IS UNAVAILABLE", false).gameObject;
+        GameObject itemDetails = Make("ItemDetails", Shop, false);
+        GameObject[] detailTexts = { Label("DescriptionShadow", itemDetails, ""), Label("Description", itemDetails, "") };
+        Label("RestoreButton", Shop, "RESTORE PURCHASES");
+        GameObject loadingItems = Label("LoadingItems", Shop, "LOADING...", false);
+        GameObject loadingItemsFailed = Label("LoadingItemsFailed", Shop, "THE SHOP IS UNAVAILABLE", false);
 
-        PowerUps = Make("PowerUps", ui, false);
-        Text textShieldCount = Label("ShieldCount", PowerUps.transform, "0");
-        Text textReviveCount = Label("ReviveCount", PowerUps.transform, "0");
-        Label("BackButton", PowerUps.transform, "BACK");
+        PowerUps = Make("PowerUps", UI, false);
+        GameObject shieldCount = Label("ShieldCount", PowerUps, "0"), reviveCount = Label("ReviveCount", PowerUps, "0");
+        Label("BackButton", PowerUps, "BACK");
 
-        LootboxScreen = Make("LootboxScreen", ui, false);
-        Transform ls = LootboxScreen.transform;
-        Text textLootboxCount = Label("Count", ls, "0");
-        Text textPrizeName = Label("PrizeName", ls, "");
-        GameObject openButton = Label("OpenButton", ls, "OPEN").gameObject;
-        GameObject claimButton = Label("ClaimButton", ls, "CLAIM", false).gameObject;
-        GameObject usePreviousButton = Label("UsePreviousButton", ls, "KEEP PREVIOUS", false).gameObject;
-        GameObject rerollButton = Label("RerollButton", ls, "REROLL (AD)", false).gameObject;
-        Label("BackButton", ls, "BACK");
+        LootboxScreen = Make("LootboxScreen", UI, false);
+        GameObject lootboxCountLabel = Label("Count", LootboxScreen, "0"), prizeName = Label("PrizeName", LootboxScreen, "");
+        GameObject openButton = Label("OpenButton", LootboxScreen, "OPEN");
+        GameObject claimButton = Label("ClaimButton", LootboxScreen, "CLAIM", false);
+        GameObject usePreviousButton = Label("UsePreviousButton", LootboxScreen, "KEEP PREVIOUS", false);
+        GameObject rerollButton = Label("RerollButton", LootboxScreen, "REROLL (AD)", false);
+        Label("BackButton", LootboxScreen, "BACK");
 
-        PauseMenu = Make("PauseMenu", ui, false);
-        Label("Title", PauseMenu.transform, "PAUSED");
-        Label("ResumeButton", PauseMenu.transform, "RESUME");
+        PauseMenu = Make("PauseMenu", UI, false);
+        Label("Title", PauseMenu, "PAUSED");
+        Label("ResumeButton", PauseMenu, "RESUME");
 
-        Countdown = Make("Countdown", ui);
+        Countdown = Make("Countdown", UI);
         foreach (string strCount in new[] { "3", "2", "1" })
-            Label(strCount, Countdown.transform, strCount, false);
-
-        GameObject shield = Label("Shield", ui, "SHIELD ACTIVE", false).gameObject;
+            Label(strCount, Countdown, strCount, false);
+        GameObject shield = Label("Shield", UI, "SHIELD ACTIVE", false);
 
         // Settings: child 0 is the panel (the consent dialogue hides and reopens it).
-        Settings = Make("Settings", ui);
-        Transform panel = Make("Panel", Settings.transform, false).transform;
-        GameObject signInButton = Label("SignInButton", panel, "SIGN IN").gameObject;
-        GameObject signOutButton = Label("SignOutButton", panel, "SIGN OUT", false).gameObject;
-        Toggle toggleFish = Tog("FishToggle", panel, true);
+        Settings = Make("Settings", UI);
+        GameObject panel = Make("Panel", Settings, false);
+        Add<SettingsMenu>(Settings, ("gameobjSignInButton", Label("SignInButton", panel, "SIGN IN")),
+            ("gameobjSignOutButton", Label("SignOutButton", panel, "SIGN OUT", false)), ("toggleFish", Tog("FishToggle", panel, true)));
         GameObject purchases = Make("Purchases", panel);
-        Tog("UnlockAllToggle", purchases.transform);
-        Label("RemovePurchasesButton", purchases.transform, "REMOVE PURCHASES");
+        Tog("UnlockAllToggle", purchases);
+        Label("RemovePurchasesButton", purchases, "REMOVE PURCHASES");
         Label("ConsentButton", panel, "AD CONSENT");
-        Add<HowToEnableGameServices>(Label("HowToEnableGameServices", panel, "GAME SERVICES").gameObject);
+        Add<HowToEnableGameServices>(Label("HowToEnableGameServices", panel, "GAME SERVICES"));
 
-        Transform tutorials = Make("Tutorials", ui).transform;
-        GameObject Tutorial(string strName, string strText) => Label(strName, tutorials, strText, false).gameObject;
+        GameObject tutorials = Make("Tutorials", UI);
+        GameObject joysticks = Make("Joysticks", UI);
+        Add<JoystickPositionMaker>(joysticks, ("joystickLeft", Add<Joystick>(Make("JoystickLeft", joysticks))),
+            ("joystickRight", Add<Joystick>(Make("JoystickRight", joysticks))));
+        Set(gameSceneManager, "animScreenFlash", Add<Animator>(Make("ScreenFlash", UI)));
 
-        GameObject joysticks = Make("Joysticks", ui);
-        Joystick joystickLeft = Add<Joystick>(Make("JoystickLeft", joysticks.transform));
-        Joystick joystickRight = Add<Joystick>(Make("JoystickRight", joysticks.transform));
-        Add<JoystickPositionMaker>(joysticks, ("joystickLeft", joystickLeft), ("joystickRight", joystickRight));
-
-        GameObject screenFlash = Make("ScreenFlash", ui);
-        Animator animScreenFlash = Add<Animator>(screenFlash);
-
-        // Popups: each one is closed by its own button (click PATH GameObject.SetActive false).
-        Notifications = Make("Notifications", ui);
-        Transform nt = Notifications.transform;
-        GameObject Popup(string strName, string strText) => Label(strName, nt, strText, false).gameObject;
-        GameObject blackBackground = Make("BlackBackground", nt, false);
+        // Popups, each closed by its own button (click PATH GameObject.SetActive false).
+        Notifications = Make("Notifications", UI);
+        GameObject Popup(string strName, string strText) => Label(strName, Notifications, strText, false);
+        GameObject blackBackground = Make("BlackBackground", Notifications, false);
         GameObject noInternet = Popup("NoInternetConnection", "NO INTERNET CONNECTION");
         GameObject noInternetGeneral = Popup("NoInternetConnectionGeneral", "PLEASE CONNECT TO THE INTERNET");
-        GameObject popupSetUnlockAll = Make("PopupSetUnlockAll", nt, false);
-        Tog("Toggle", Make("Content", Make("Box", popupSetUnlockAll.transform).transform).transform);
-        Label("ConfirmButton", popupSetUnlockAll.transform, "OK");
+        GameObject popupSetUnlockAll = Make("PopupSetUnlockAll", Notifications, false);
+        Tog("Toggle", Make("Content", Make("Box", popupSetUnlockAll)));
+        Label("ConfirmButton", popupSetUnlockAll, "OK");
         // The cloud-save popups stay active; their animators pop them up.
-        GameObject cloudSaveSuccess = Make("PopupCloudSaveSuccess", nt);
-        GameObject cloudSaveFail = Make("PopupCloudSaveFail", nt);
-        GameObject clearTouchBlocker = Make("ClearTouchBlocker", ui, false);
-        GameObject blockTouchInput = Make("BlockTouchInput", ui);
-
-        // ---- Persistent managers and the rest (UI must exist: they reference it) ----
-        GameObject managers = Make("Managers", root);
-        GameObject Manager(string strName) => Make(strName, managers.transform);
+        GameObject cloudSaveSuccess = Make("PopupCloudSaveSuccess", Notifications), cloudSaveFail = Make("PopupCloudSaveFail", Notifications);
 
         Add<UIManager>(UI, ("strUniqueIdentifier", "UIManager"), ("saveData", saveData),
             ("gameobjHomeScreen", Home), ("gameobjInGame", InGame), ("gameobjScoring", Scoring),
-            ("gameobjCharacterSelect", CharacterSelectUI), ("gameobjDeathScreen", DeathScreen), ("gameobjShopScreen", Shop),
+            ("gameobjCharacterSelect", charSelectUI), ("gameobjDeathScreen", DeathScreen), ("gameobjShopScreen", Shop),
             ("gameobjPowerUpMenu", PowerUps), ("iPlayerDefaultMovementSpeed", 20),
-            ("animMainCameraPivot", animCameraPivot), ("animMainCamera", animMainCamera),
-            ("gobjClearTouchBlocker", clearTouchBlocker), ("tformRewardedAdContent", rewardedAdContent.transform),
-            ("gObjReviveScreen", ReviveScreen), ("transformPlayerMovementTarget", playerTarget.transform),
-            ("gameobjPauseMenu", PauseMenu), ("gameobjBlockTouchInput", blockTouchInput), ("gameobjNotifications", Notifications),
+            ("animMainCameraPivot", Add<Animator>(cameraPivot)), ("animMainCamera", Add<Animator>(mainCamera)),
+            ("gobjClearTouchBlocker", Make("ClearTouchBlocker", UI, false)), ("tformRewardedAdContent", rewardedAdContent),
+            ("gObjReviveScreen", ReviveScreen), ("transformPlayerMovementTarget", playerTarget),
+            ("gameobjPauseMenu", PauseMenu), ("gameobjBlockTouchInput", Make("BlockTouchInput", UI)), ("gameobjNotifications", Notifications),
             ("transformCharSelectButton", charSelectButton), ("transformEnvSelectButton", envSelectButton),
             ("transformLeaderboardButton", leaderboardButton), ("gameobjInGameScore", inGameScore), ("gameobjMainMenuScore", mainMenuScore),
             ("fTimeBetweenRateUs", 72f), ("fTimeBetweenChestVideoAd", 6f), ("fTimeBetweenChestReminder", 30f),
             ("iCoinsRequiredForDoubleCoinsAd", 50), ("gameobjBlackBackground", blackBackground),
             ("gameobjNoInternetConnection", noInternet), ("gameobjNoInternetConnectionGeneral", noInternetGeneral));
-        Set(gameSceneManager, "textWaveNumber", textWave);
-        Set(gameSceneManager, "textPlayerScore", textScore);
-        Set(gameSceneManager, "animScreenFlash", animScreenFlash);
-        Add<SettingsMenu>(Settings, ("gameobjSignInButton", signInButton), ("gameobjSignOutButton", signOutButton), ("toggleFish", toggleFish));
 
+        // ---- Managers (always active, after the UI they reference) ----
+        GameObject managers = Make("Managers", Root);
+        GameObject Manager(string strName, params Type[] types)
+        {
+            GameObject go = Make(strName, managers);
+            foreach (Type type in types)
+                go.AddComponent(type);
+            return go;
+        }
         Add<GameOverseer>(Manager("GameOverseer"), ("fAgentSpeed", new[] { 3.5f, 7f, 3f, 2.5f, 3f }),
             ("fAgentAngularSpeed", new[] { 120f, 180f, 120f, 90f, 120f }), ("fAgentAcceleration", new[] { 8f, 14f, 8f, 6f, 8f }),
-            ("transformCountdown", Countdown.transform));
-        Persist<CoinSaver>(Manager("CoinSaver"), ("textCoinStash", textCoinStash));
-        Persist<ScoreSaver>(Manager("ScoreSaver"), ("textHighScore", textHighScore));
-        Persist<PowerUp_Manager>(Manager("PowerUp_Manager"), ("textShieldCount", textShieldCount), ("textReviveCount", textReviveCount),
-            ("gameobjShield", shield), ("fShieldDuration", 5f));
-        GameObject lootboxCount = Manager("LootboxCount");
-        Add<AudioSource>(lootboxCount);
-        AudioPlayer lootboxAudio = Add<AudioPlayer>(lootboxCount);
+            ("transformCountdown", Countdown));
+        Persist<CoinSaver>(Manager("CoinSaver"), ("textCoinStash", coinStash));
+        Persist<ScoreSaver>(Manager("ScoreSaver"), ("textHighScore", highScore));
+        Persist<PowerUp_Manager>(Manager("PowerUp_Manager"), ("textShieldCount", shieldCount), ("textReviveCount", reviveCount),
+            ("gameobjShield", shield));
+        GameObject lootboxCount = Manager("LootboxCount", typeof(AudioSource), typeof(AudioPlayer));
         Persist<LootboxCount>(lootboxCount, ("iLootboxPrice", 500), ("sfxLootboxPurchaseSuccess", "Audio/LootboxBuy"),
-            ("sfxLootboxPurchaseFailure", "Audio/LootboxFail"), ("audioPlayer", lootboxAudio), ("gameobjLootboxScreen", LootboxScreen),
-            ("prefabLootbox", "Lootbox"), ("transformLootboxParent", lootboxParent.transform), ("textLootboxCount", textLootboxCount),
-            ("textPrizeName", textPrizeName), ("gameobjOpenLootboxButton", openButton), ("gameobjClaimPrizeButton", claimButton),
+            ("sfxLootboxPurchaseFailure", "Audio/LootboxFail"), ("audioPlayer", lootboxCount), ("gameobjLootboxScreen", LootboxScreen),
+            ("prefabLootbox", "Lootbox"), ("transformLootboxParent", lootboxParent), ("textLootboxCount", lootboxCountLabel),
+            ("textPrizeName", prizeName), ("gameobjOpenLootboxButton", openButton), ("gameobjClaimPrizeButton", claimButton),
             ("gameobjUsePreviousButton", usePreviousButton), ("gameobjRerollButton", rerollButton));
-        Persist<InAppPurchase>(Manager("InAppPurchase"), ("transformItemListParent", items.transform), ("prefabItemListing", "UI/ItemListing"),
-            ("gameobjItemDetails", itemDetails), ("textItemDetails", new[] { textDetailShadow, textDetail }),
+        Persist<InAppPurchase>(Manager("InAppPurchase"), ("transformItemListParent", items), ("prefabItemListing", "UI/ItemListing"),
+            ("gameobjItemDetails", itemDetails), ("textItemDetails", detailTexts),
             ("gObjSettingsPurchases", purchases), ("gObjPopupSetUnlockAll", popupSetUnlockAll),
             ("gameobjPurchaseProcessing", Popup("PurchaseProcessing", "PROCESSING PURCHASE...")),
             ("gameobjPurchaseSuccess", Popup("PurchaseSuccess", "PURCHASE SUCCESSFUL")),
@@ -319,34 +280,32 @@ public static class Scene
             ("gameobjLoadingItems", loadingItems), ("gameobjLoadingItemsFailed", loadingItemsFailed),
             ("lstShopPromoImages", new List<Sprite> { Resources.Load<Sprite>("Sprites/Promo_RemoveAds") }));
 
-        // The three select scripts read their SlideCarousel in Awake; it stays off until a carousel shows.
-        GameObject charSelect = Manager("CharacterSelect");
-        GameObject skinSelect = Manager("CharacterSkinSelect");
-        Add<SlideCarousel>(charSelect).enabled = false;
-        Add<SlideCarousel>(skinSelect).enabled = false;
-        CharacterSelect characterSelect = Persist<CharacterSelect>(charSelect, ("gObjPreventEscape", charPreventEscape),
-            ("toggleRandomiseChar", toggleRandomChar), ("textSelectionName", textCharName), ("transformPlayerParent", Humans.transform),
-            ("transformCharSelectParent", charRow.transform), ("gameobjLockedContent", "UI/LockedContent"),
-            ("transformUICanvas", charStage.transform), ("gameobjCancelButton", charCancelBtn), ("gameobjSelectButton", charSelectBtn),
-            ("gameobjLockedSelectButton", charLockedBtn), ("iQuantityOfItemsDisplayed", 7), ("iItemDestroyThreshold", 3));
-        CharacterSkinSelect characterSkinSelect = Persist<CharacterSkinSelect>(skinSelect, ("charSelect", characterSelect),
-            ("gObjPreventEscape", skinPreventEscape), ("toggleRandomiseSkin", toggleRandomSkin), ("textSelectionName", textSkinName),
-            ("transformSkinSelectParent", skinRow.transform), ("gameobjLockedContent", "UI/LockedContent"),
-            ("gameObjectCustomisationTarget", customisationTarget), ("transformUICanvas", skinStage.transform),
-            ("gameobjCancelButton", skinCancelBtn), ("gameobjSelectButton", skinSelectBtn),
+        // The select scripts read their SlideCarousel in Awake; it stays off until their carousel shows.
+        GameObject charSelect = Manager("CharacterSelect", typeof(SlideCarousel));
+        GameObject skinSelect = Manager("CharacterSkinSelect", typeof(SlideCarousel));
+        GameObject envSelect = Manager("EnvironmentSelect", typeof(SlideCarousel));
+        foreach (GameObject go in new[] { charSelect, skinSelect, envSelect })
+            go.GetComponent<SlideCarousel>().enabled = false;
+        GameObject Child(GameObject parent, string strName) => parent.transform.Find(strName).gameObject;
+        CharacterSelect characterSelect = Persist<CharacterSelect>(charSelect, ("gObjPreventEscape", Child(charCarousel, "PreventEscape")),
+            ("toggleRandomiseChar", Child(charCarousel, "RandomToggle")), ("textSelectionName", Child(charCarousel, "Name")),
+            ("transformPlayerParent", Humans), ("transformCharSelectParent", charRow), ("gameobjLockedContent", "UI/LockedContent"),
+            ("transformUICanvas", charStage), ("gameobjCancelButton", Child(charCarousel, "CancelButton")),
+            ("gameobjSelectButton", Child(charCarousel, "SelectButton")), ("gameobjLockedSelectButton", Child(charCarousel, "LockedSelectButton")),
             ("iQuantityOfItemsDisplayed", 7), ("iItemDestroyThreshold", 3));
-        Set(characterSelect, "skinSelect", characterSkinSelect);
-        GameObject envSelect = Manager("EnvironmentSelect");
-        Add<SlideCarousel>(envSelect).enabled = false;
-        Persist<EnvironmentSelect>(envSelect, ("gameobjLockedContent", "UI/LockedContent"), ("toggleRandomiseEnv", toggleRandomEnv),
-            ("transformEnvSelectParent", envOptions.transform), ("gameobjOptionPrefab", "UI/EnvironmentOption"),
-            ("gameobjSelectButton", envSelectBtn));
+        Set(characterSelect, "skinSelect", Persist<CharacterSkinSelect>(skinSelect, ("charSelect", characterSelect),
+            ("gObjPreventEscape", Child(skinCarousel, "PreventEscape")), ("toggleRandomiseSkin", Child(skinCarousel, "RandomToggle")),
+            ("textSelectionName", Child(skinCarousel, "Name")), ("transformSkinSelectParent", skinRow),
+            ("gameobjLockedContent", "UI/LockedContent"), ("gameObjectCustomisationTarget", customisationTarget),
+            ("transformUICanvas", skinStage), ("gameobjCancelButton", Child(skinCarousel, "CancelButton")),
+            ("gameobjSelectButton", Child(skinCarousel, "SelectButton")), ("iQuantityOfItemsDisplayed", 7), ("iItemDestroyThreshold", 3)));
+        Persist<EnvironmentSelect>(envSelect, ("gameobjLockedContent", "UI/LockedContent"),
+            ("toggleRandomiseEnv", Child(envCarousel, "RandomToggle")), ("transformEnvSelectParent", Child(envCarousel, "Options")),
+            ("gameobjOptionPrefab", "UI/EnvironmentOption"), ("gameobjSelectButton", Child(envCarousel, "SelectButton")));
 
-        GameObject adManager = Manager("AdManager");
-        Add<AudioSource>(adManager);
-        Add<AdManager>(adManager, ("audioPlayer", Add<AudioPlayer>(adManager)), ("sfxGetRewardChest", "Audio/RewardChest"),
-            ("sfxGetCoins", "Audio/Coins"), ("sfxRerollReward", "Audio/Reroll"), ("iCoinInterstitialReward", 50),
-            ("iInterstitialInterval", 2), ("bShowDefaultInterstitials", true), ("fTimeBetweenInterstitials", 1.5f),
+        GameObject adManager = Manager("AdManager", typeof(AudioSource), typeof(AudioPlayer));
+        Add<AdManager>(adManager, ("audioPlayer", adManager), ("sfxGetRewardChest", "Audio/RewardChest"),
+            ("sfxGetCoins", "Audio/Coins"), ("sfxRerollReward", "Audio/Reroll"), ("iInterstitialInterval", 2),
             ("gameobjInterstitialFailedToLoad", Popup("InterstitialFailedToLoad", "THE AD FAILED TO LOAD")),
             ("gameobjInterstitialLoading", Popup("InterstitialLoading", "LOADING AD...")),
             ("gameobjFailedToLoad", Popup("VideoFailedToLoad", "THE VIDEO FAILED TO LOAD")),
@@ -358,59 +317,64 @@ public static class Scene
             ("objCloudMorePlayTime", Popup("CloudMorePlayTime", "THE CLOUD SAVE HAS MORE PLAY TIME. LOAD IT?")),
             ("objCloudLessPlayTime", Popup("CloudLessPlayTime", "THE CLOUD SAVE HAS LESS PLAY TIME. LOAD IT?")),
             ("objLeaderboardNotSignedIn", Popup("LeaderboardNotSignedIn", "SIGN IN TO SEE THE LEADERBOARD")),
-            ("objSignInSuccessMessage", Popup("SignInSuccess", "SIGNED IN")),
-            ("objSignInFailedMessage", Popup("SignInFailed", "SIGN IN FAILED")),
+            ("objSignInSuccessMessage", Popup("SignInSuccess", "SIGNED IN")), ("objSignInFailedMessage", Popup("SignInFailed", "SIGN IN FAILED")),
             ("animPopupCloudSaveSuccess", Add<Animator>(cloudSaveSuccess)), ("animPopupCloudSaveFail", Add<Animator>(cloudSaveFail)));
-        Add<TutorialManager>(Manager("TutorialManager"),
-            ("gameobjTutorialMainMenu", Tutorial("MainMenu", "TAP TO PLAY, SWIPE TO MOVE")),
-            ("gameobjTutorialCharSelect", Tutorial("CharSelect", "SWIPE TO BROWSE CHARACTERS")),
-            ("gameobjTutorialSkinSelect", Tutorial("SkinSelect", "SWIPE TO BROWSE SKINS")),
-            ("gameobjTutorialEnvSelect", Tutorial("EnvSelect", "SWIPE TO BROWSE MAPS")),
-            ("gameobjTutorialLootScreen", Tutorial("LootScreen", "OPEN CHESTS TO UNLOCK CONTENT")),
-            ("gameobjTutorialPowerups", Tutorial("Powerups", "POWER-UPS ARE TAKEN ALONG ON EACH RUN")),
-            ("gameobjTutorialRevive", Tutorial("Revive", "WATCH AN AD TO CARRY ON")),
-            ("gameobjTutorialDeathscreen", Tutorial("Deathscreen", "TAP A BANNER FOR A REWARD")));
-        Add<LanguageLoader>(Manager("LanguageLoader"));
+        TutorialManager tutorialManager = Add<TutorialManager>(Manager("TutorialManager"));
+        foreach ((string strName, string strText) in new[] { ("MainMenu", "TAP TO PLAY, SWIPE TO MOVE"),
+            ("CharSelect", "SWIPE TO BROWSE CHARACTERS"), ("SkinSelect", "SWIPE TO BROWSE SKINS"), ("EnvSelect", "SWIPE TO BROWSE MAPS"),
+            ("LootScreen", "OPEN CHESTS TO UNLOCK CONTENT"), ("Powerups", "POWER-UPS COME ALONG ON EACH RUN"),
+            ("Revive", "WATCH AN AD TO CARRY ON"), ("Deathscreen", "TAP A BANNER FOR A REWARD") })
+            Set(tutorialManager, "gameobjTutorial" + strName, Label(strName, tutorials, strText, false));
+        Manager("LanguageLoader", typeof(LanguageLoader));
 
-        // Consent dialogue (outside UI, which it hides): PrepPanel, Dialog (= mainPanel's parent), loading.
-        GDPR = Make("GDPR", root);
-        GameObject prepPanel = Make("PrepPanel", GDPR.transform, false);
-        Label("Text", prepPanel.transform, "WE CARE ABOUT YOUR PRIVACY");
-        Label("NextButton", prepPanel.transform, "NEXT");
-        Label("NoButton", prepPanel.transform, "NO THANKS");
-        GameObject dialog = Make("Dialog", GDPR.transform, false);
-        GameObject mainPanel = Make("Main", dialog.transform);
-        Text textGDPR = Label("Text", mainPanel.transform, "");
-        Label("YesButton", mainPanel.transform, "YES");
-        Label("NoButton", mainPanel.transform, "NO");
-        Label("PrivacyPolicyButton", mainPanel.transform, "PRIVACY POLICY");
-        GameObject yesPanel = Label("Yes", dialog.transform, "THANK YOU", false).gameObject;
-        GameObject noPanel = Label("No", dialog.transform, "YOU WILL SEE LESS RELEVANT ADS", false).gameObject;
-        GameObject exitButton = Label("ExitButton", dialog.transform, "BACK", false).gameObject;
-        Label("CloseButton", dialog.transform, "CLOSE");
-        GameObject loadingAppodeal = Label("LoadingAppodeal", GDPR.transform, "LOADING...", false).gameObject;
+        // Consent dialogue, outside the UI it hides: PrepPanel, Dialog (mainPanel's parent), loading.
+        GDPR = Make("GDPR", Root);
+        GameObject prepPanel = Make("PrepPanel", GDPR, false);
+        Label("Text", prepPanel, "WE CARE ABOUT YOUR PRIVACY");
+        Label("NextButton", prepPanel, "NEXT");
+        Label("NoButton", prepPanel, "NO THANKS");
+        GameObject dialog = Make("Dialog", GDPR, false), mainPanel = Make("Main", dialog), mainText = Label("Text", mainPanel, "");
+        Label("YesButton", mainPanel, "YES");
+        Label("NoButton", mainPanel, "NO");
+        Label("PrivacyPolicyButton", mainPanel, "PRIVACY POLICY");
         Add<Classy_GDPR>(GDPR, ("strGameName", "ZOMBIE PANIC"), ("PrepPanel", prepPanel), ("mainPanel", mainPanel),
-            ("yesPanel", yesPanel), ("noPanel", noPanel), ("LoadingAppodeal", loadingAppodeal), ("mainText", textGDPR));
-        Add<GDPRExitButton>(dialog, ("gameobjExitButton", exitButton));
+            ("yesPanel", Label("Yes", dialog, "THANK YOU", false)), ("noPanel", Label("No", dialog, "YOU WILL SEE LESS RELEVANT ADS", false)),
+            ("LoadingAppodeal", Label("LoadingAppodeal", GDPR, "LOADING...", false)), ("mainText", mainText));
+        Add<GDPRExitButton>(dialog, ("gameobjExitButton", Label("ExitButton", dialog, "BACK", false)));
+        Label("CloseButton", dialog, "CLOSE");
 
-        // ---- Small behaviours ----
-        Add<FPSDisplay>(Make("FPS", root), ("textColor", new Color(1f, 1f, 1f, 1f)), ("iTextScale", 1));
-        Wheel = Make("Wheel", root);
+        Add<FPSDisplay>(Make("FPS", Root), ("textColor", new Color(1f, 1f, 1f, 1f)));
+        Wheel = Make("Wheel", Root);
         Add<Rigidbody>(Wheel);
-        Add<ExampleWheelController>(Wheel, ("acceleration", 20f), ("motionVectorRenderer", Add<Renderer>(Wheel, ("m_Material", "Materials/MotionVectors"))));
+        Add<ExampleWheelController>(Wheel, ("acceleration", 20f),
+            ("motionVectorRenderer", Add<Renderer>(Wheel, ("m_Material", "Materials/MotionVectors"))));
 
         Root.SetActive(true);
     }
 
     // ---- Building helpers ----
 
-    public static GameObject Make(string strName, Transform parent, bool bActive = true, bool bRect = false)
+    public static GameObject Make(string strName, GameObject parent, bool bActive = true, bool bRect = false)
     {
         GameObject go = bRect ? new GameObject(strName, typeof(RectTransform)) : new GameObject(strName);
         if (parent != null)
-            go.transform.SetParent(parent, false);
+            go.transform.SetParent(parent.transform, false);
         if (!bActive)
             go.SetActive(false);
+        return go;
+    }
+
+    static GameObject Label(string strName, GameObject parent, string strText, bool bActive = true, bool bRect = false)
+    {
+        GameObject go = Make(strName, parent, bActive, bRect);
+        Add<Text>(go, ("text", strText));
+        return go;
+    }
+
+    static GameObject Tog(string strName, GameObject parent, bool bOn = false)
+    {
+        GameObject go = Make(strName, parent);
+        Add<Toggle>(go, ("isOn", bOn));
         return go;
     }
 
@@ -419,102 +383,64 @@ public static class Scene
         T component = go.AddComponent<T>();
         foreach ((string strField, object value) in fields)
             Set(component, strField, value);
-        if (component is MonoBehaviour)
-            SerializedDefaults(component);
         return component;
-    }
-
-    /// <summary>As Unity's serializer leaves them: serialized strings, arrays and lists left unset are empty, not null.</summary>
-    static void SerializedDefaults(object target)
-    {
-        for (Type type = target.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsNotSerialized || field.GetValue(target) != null)
-                    continue;
-                if (field.FieldType == typeof(string))
-                    field.SetValue(target, "");
-                else if (field.FieldType.IsArray)
-                    field.SetValue(target, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-                else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    field.SetValue(target, Activator.CreateInstance(field.FieldType));
-            }
     }
 
     static T Persist<T>(GameObject go, params (string, object)[] fields) where T : Persistent
     {
-        T component = Add<T>(go, ("strUniqueIdentifier", typeof(T).Name), ("saveData", saveData));
-        foreach ((string strField, object value) in fields)
-            Set(component, strField, value);
+        T component = Add<T>(go, fields);
+        Set(component, "strUniqueIdentifier", typeof(T).Name);
+        Set(component, "saveData", saveData);
         return component;
     }
 
-    static Text Label(string strName, Transform parent, string strText, bool bActive = true)
-    {
-        return Add<Text>(Make(strName, parent, bActive), ("text", strText));
-    }
-
-    static Toggle Tog(string strName, Transform parent, bool bOn = false)
-    {
-        return Add<Toggle>(Make(strName, parent), ("isOn", bOn));
-    }
-
-    /// <summary>Sets a field (private ones and base types' too) or property; a string given for an asset
-    /// or prefab field is its Resources path, string arrays fill arrays of them.</summary>
+    /// <summary>Sets a field (private or inherited too) or property, converting: a string is an asset's or
+    /// prefab's Resources path; a GameObject gives its Transform or component of the field's type.</summary>
     public static void Set(object target, string strField, object value)
     {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         for (Type type = target.GetType(); type != null; type = type.BaseType)
         {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             FieldInfo field = type.GetField(strField, flags);
+            PropertyInfo property = field == null ? type.GetProperty(strField, flags) : null;
             if (field != null)
-            {
-                field.SetValue(target, Convert(value, field.FieldType, strField));
-                return;
-            }
-            PropertyInfo property = type.GetProperty(strField, flags);
-            if (property != null && property.CanWrite)
-            {
-                property.SetValue(target, Convert(value, property.PropertyType, strField));
-                return;
-            }
+                field.SetValue(target, Convert(value, field.FieldType));
+            else if (property != null && property.CanWrite)
+                property.SetValue(target, Convert(value, property.PropertyType));
+            else
+                continue;
+            return;
         }
         Warn("no field " + target.GetType().Name + "." + strField);
     }
 
-    static object Convert(object value, Type type, string strField)
+    static object Convert(object value, Type type)
     {
-        if (value is string strPath && type != typeof(string) && typeof(UnityEngine.Object).IsAssignableFrom(type))
-            return Load(strPath, type);
-        if (value is string[] paths && type.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()))
+        if (value == null || type.IsInstanceOfType(value))
+            return value;
+        if (value is string strPath && typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
-            Array array = Array.CreateInstance(type.GetElementType(), paths.Length);
-            for (int i = 0; i < paths.Length; i++)
-                array.SetValue(Load(paths[i], type.GetElementType()), i);
-            return array;
+            UnityEngine.Object asset = Resources.Load(strPath, type);
+            if (asset == null) Warn("missing Resources/" + strPath + " (" + type.Name + ")");
+            return asset;
         }
-        if (value != null && !type.IsInstanceOfType(value) && value is IConvertible)
-            return System.Convert.ChangeType(value, type);
-        return value;
-    }
-
-    static object Load(string strPath, Type type)
-    {
-        MethodInfo load = null;
-        foreach (MethodInfo method in typeof(Resources).GetMethods(BindingFlags.Public | BindingFlags.Static))
-            if (method.Name == "Load" && method.IsGenericMethodDefinition && method.GetParameters().Length == 1)
-                load = method;
-        object asset = load.MakeGenericMethod(type).Invoke(null, new object[] { strPath });
-        if (!(asset is UnityEngine.Object obj) || obj == null)
-            Warn("missing Resources/" + strPath + " (" + type.Name + ")");
-        return asset;
+        if (value is GameObject go && typeof(Component).IsAssignableFrom(type))
+            return go.GetComponent(type) ?? throw new ArgumentException("no " + type.Name + " on " + go.name);
+        if (value is Array array && type.IsArray)
+        {
+            Array converted = Array.CreateInstance(type.GetElementType(), array.Length);
+            for (int i = 0; i < array.Length; i++)
+                converted.SetValue(Convert(array.GetValue(i), type.GetElementType()), i);
+            return converted;
+        }
+        return System.Convert.ChangeType(value, type);
     }
 
     static void Warn(string strWhat) { Console.WriteLine("SCENE: " + strWhat); }
 
-    // ---- Finding (also inactive objects, which GameObject.Find skips) ----
+    // ---- Finding (inactive objects too, which GameObject.Find skips) ----
 
-    /// <summary>An object by scene path "A/B/C": the path's end must match, as GameObject.Find does, so the
+    /// <summary>An object by scene path "A/B/C": the path's end must match, as for GameObject.Find, so the
     /// leading "Scene/" may be left out; a leading '/' starts at a root; "[N]" matches the Nth child.
     /// Active objects win over inactive ones.</summary>
     public static GameObject Find(string strPath)
@@ -527,7 +453,7 @@ public static class Scene
             Transform t = candidate.transform;
             int i = parts.Length - 1;
             for (; i >= 0 && t != null; i--, t = t.parent)
-                if (!Matches(t, parts[i]))
+                if (!(parts[i] == t.gameObject.name || parts[i] == "[" + t.GetSiblingIndex() + "]"))
                     break;
             if (i >= 0 || (bFromRoot && t != null))
                 continue;
@@ -536,13 +462,6 @@ public static class Scene
             inactiveMatch ??= candidate;
         }
         return inactiveMatch;
-    }
-
-    static bool Matches(Transform t, string strPart)
-    {
-        if (strPart.Length > 2 && strPart[0] == '[' && strPart[strPart.Length - 1] == ']' && int.TryParse(strPart[1..^1], out int iIndex))
-            return t.GetSiblingIndex() == iIndex;
-        return t.gameObject.name == strPart;
     }
 
     /// <summary>"Scene/UI/Home" for an object.</summary>

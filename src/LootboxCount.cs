@@ -46,8 +46,9 @@ public class LootboxCount : Persistent
 
     // Index of the prize waiting to be claimed, -1 when there is none.
     private int iPrizePointer = -1;
-    // Set when a reroll has taken the prize back, so the free reopen happens once only.
-    private bool bRerollGranted;
+    // Index of the prize a reroll gave back, -1 when no reroll is due; the free reopen happens
+    // once only and offers something else when it can.
+    private int iRerolledPointer = -1;
 
     private List<int> lstPrizeContents = new List<int>();
     private List<int> lstPrizePointers = new List<int>();
@@ -82,9 +83,16 @@ public class LootboxCount : Persistent
         // Leaving with a prize on show keeps it, as claiming would.
         if (iPrizePointer >= 0)
         {
+            // Left before the chest popped, an environment prize would wait for the next chest's
+            // pop; it is applied now instead (after the pop this does nothing).
+            if (iLootboxContents == iContentsEnvironment)
+            {
+                EnvironmentSelect.instance.ActivateRewardEnvironmentFromLootbox();
+            }
+
             KeepPrize();
         }
-        bRerollGranted = false;
+        iRerolledPointer = -1;
 
         if (gameobjLootbox != null)
         {
@@ -118,11 +126,10 @@ public class LootboxCount : Persistent
     {
         if (bIsReroll)
         {
-            if (!bRerollGranted)
+            if (iRerolledPointer < 0)
             {
                 return;
             }
-            bRerollGranted = false;
         }
         else
         {
@@ -140,6 +147,21 @@ public class LootboxCount : Persistent
         }
 
         CollectLockedLootContent();
+
+        if (bIsReroll)
+        {
+            // The prize given back is only drawn again when nothing else is left.
+            for (int i = 0; i < lstPrizeContents.Count && lstPrizeContents.Count > 1; i++)
+            {
+                if (lstPrizeContents[i] == iLootboxContents && lstPrizePointers[i] == iRerolledPointer)
+                {
+                    lstPrizeContents.RemoveAt(i);
+                    lstPrizePointers.RemoveAt(i);
+                    break;
+                }
+            }
+            iRerolledPointer = -1;
+        }
 
         // With everything won the chest stays shut and is not used up.
         if (lstPrizeContents.Count == 0)
@@ -211,8 +233,8 @@ public class LootboxCount : Persistent
         }
 
         textPrizeName.text = string.Empty;
+        iRerolledPointer = iPrizePointer;
         iPrizePointer = -1;
-        bRerollGranted = true;
     }
 
     /// <summary>

@@ -78,6 +78,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return m_transform;
             Component component = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillSerializedDefaults(component);
             Attach(component);
             if (component is MonoBehaviour behaviour)
                 Host.Wake(behaviour);

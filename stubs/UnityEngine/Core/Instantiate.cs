@@ -89,6 +89,22 @@ namespace UnityEngine
                     field.SetValue(target, value);
         }
 
+        // As Unity's serializer leaves them: serialized strings, arrays and lists left unset are empty, not null.
+        internal static void FillSerializedDefaults(object target)
+        {
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                if (field.GetValue(target) != null)
+                    continue;
+                if (field.FieldType == typeof(string))
+                    field.SetValue(target, "");
+                else if (field.FieldType.IsArray)
+                    field.SetValue(target, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    field.SetValue(target, Activator.CreateInstance(field.FieldType));
+            }
+        }
+
         // What Unity would serialize: public or [SerializeField] instance fields, never the core's bookkeeping.
         static FieldInfo[] SerializedFields(Type type)
         {
