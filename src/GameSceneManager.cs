@@ -110,6 +110,13 @@ public class GameSceneManager : MonoBehaviour
             environment = EnvironmentSelect.instance.selectedEnvironment;
             EnvironmentLoader.instance.bResetData = false;
         }
+        // The map randomiser has no other caller; like the character one at each respawn, it picks
+        // afresh for every new run.
+        if (EnvironmentSelect.instance.bRandomiseEnv)
+        {
+            EnvironmentSelect.instance.SelectAndApplyRandomEnvironment();
+            environment = EnvironmentSelect.instance.selectedEnvironment;
+        }
         EnvironmentLoader.instance.UpdateEnvironment(environment);
 
         // BeginGame empties the character list, so it is reloaded before the player respawns.
