@@ -1,5 +1,5 @@
-// Stand-in for the Appodeal ads API: ads are ready once initialized, and show plays the host's answer
-// through the registered listener at once.
+// Stand-in for the Appodeal ads API: ads load for LoadSeconds after initialize and only while online, and
+// show plays the host's answer through the registered listener at once.
 using System.Collections.Generic;
 using AppodealAds.Unity.Common;
 using UnityEngine;
@@ -21,7 +21,11 @@ namespace AppodealAds.Unity.Api
         /// <summary>When true, a shown rewarded video closes unfinished (set by the host or a test).</summary>
         public static bool ViewerSkips = false;
 
+        /// <summary>Seconds an ad takes to load after initialize, so the game's retry-while-loading paths run.</summary>
+        public static float LoadSeconds = 1f;
+
         static int iInitializedTypes;
+        static float fReadyAt;
         static IRewardedVideoAdListener rewardedListener;
         static IInterstitialAdListener interstitialListener;
         static readonly Dictionary<string, KeyValuePair<double, string>> dictRewards =
@@ -35,6 +39,8 @@ namespace AppodealAds.Unity.Api
 
         public static void initialize(string strAppKey, int iAdTypes, bool bHasConsent)
         {
+            if ((iInitializedTypes | iAdTypes) != iInitializedTypes)
+                fReadyAt = Time.unscaledTime + LoadSeconds;
             iInitializedTypes |= iAdTypes;
             Debug.Log("ADS: initialize (consent " + bHasConsent + ")");
         }
@@ -79,7 +85,8 @@ namespace AppodealAds.Unity.Api
 
         public static bool isLoaded(int iAdType)
         {
-            return (iInitializedTypes & iAdType) == iAdType;
+            return (iInitializedTypes & iAdType) == iAdType && Time.unscaledTime >= fReadyAt
+                && Application.internetReachability != NetworkReachability.NotReachable;
         }
 
         public static bool canShow(int iAdType)
@@ -101,7 +108,7 @@ namespace AppodealAds.Unity.Api
         {
             if (!isLoaded(iAdType))
             {
-                Debug.Log("ADS: nothing to show for " + strPlacement + " (not initialized)");
+                Debug.Log("ADS: nothing to show for " + strPlacement + " (not loaded)");
                 return false;
             }
             if (iAdType == REWARDED_VIDEO)
