@@ -342,5 +342,5 @@ public static class Commands
         return e.GetType().Name + ": " + e.Message + (strWhere.Length > 0 ? " (" + strWhere + ")" : "");
     }
 
-    static void Error(string strWhat) => Console.WriteLine("ERROR: " + strWhat);
+    static void Error(string strWhat) => Host.Log("ERROR: " + strWhat);
 }

@@ -229,6 +229,8 @@ public class EnvironmentSelect : Persistent
 
 	public void ActivateRewardEnvironmentFromLootbox()
 	{
+		LootboxAnimEvents.LootboxPop -= ActivateRewardEnvironmentFromLootbox;
+
 		// Already equipped
 		if (iSelectedEnvironment == iSelectedEnvironmentPointer)
 		{
@@ -241,8 +243,6 @@ public class EnvironmentSelect : Persistent
 		selectedEnvironment = lstEnvironments[iSelectedEnvironment];
 		strSelectedEnvironment = selectedEnvironment.name;
 		EnvironmentLoader.instance.UpdateEnvironment(selectedEnvironment);
-
-		LootboxAnimEvents.LootboxPop -= ActivateRewardEnvironmentFromLootbox;
 	}
 
 	protected override string SetKey()

@@ -1,13 +1,24 @@
+using System.IO;
 using Xunit;
 
 public class LaunchTests : SceneTest
 {
     [Fact]
-    public void FirstLaunchShowsTheHomeScreen()
+    public void FirstAndNextLaunchShowTheHomeScreen()
     {
-        Assert.True(Shown("UI/Home"));
-        Assert.Equal("0", TextOf("UI/Scoring/CoinStash"));
-        Assert.Contains("AUDIO BGMusic: play Audio/Music_MainMenu", Log);
-        NoErrors();
+        Assert.True(File.Exists(Path.Combine(strDataDir, "ZombiePanicSaveData.txt")));
+        for (int i = 0; i < 2; i++)
+        {
+            if (i == 1)
+                Launch();
+            Assert.True(Shown("UI/Home"));
+            Assert.Equal("0", TextOf("UI/Scoring/CoinStash"));
+            Assert.Equal("0", TextOf("UI/Scoring/MainMenuScore/HighScore"));
+            Assert.Contains("AUDIO BGMusic: play Audio/Music_MainMenu", Log);
+            Assert.Contains("ANIM MainCamera: trigger trigLightShake", Log);
+            Assert.True(Shown("Characters/Humans/Runner(Clone)/Player/Customisation/CustomisationTarget(Clone)"));
+            Assert.True(Shown("Level_Start(Clone)/Logo/ZRLogo"));
+            NoErrors();
+        }
     }
 }
