@@ -55,10 +55,11 @@ public static class Program
         Appodeal.SetReward("RerollReward", 1, "RerollReward");
         GameServices.SignInAnswer = bSignIn;
         string strSave = System.IO.Path.Combine(Application.persistentDataPath, "ZombiePanicSaveData.txt");
-        bool bSaveFound = System.IO.File.Exists(strSave);
+        // A wiped save is an empty file, which the game takes as a first run too.
+        bool bSaveFound = System.IO.File.Exists(strSave) && System.IO.File.ReadAllText(strSave, Encoding.Unicode).Length > 0;
         Scene.Build();
         Host.Run(1f);
-        Console.WriteLine("HOST: save " + strSave + (bSaveFound ? " read" : " not found: first-run defaults written")
+        Console.WriteLine("HOST: save " + strSave + (bSaveFound ? " read" : " not found or empty: first-run defaults written")
             + "; player " + (Scene.Humans.transform.childCount > 0 ? Scene.PathOf(Scene.Humans.transform.GetChild(0).gameObject) : "missing"));
     }
 }

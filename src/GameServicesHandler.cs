@@ -453,7 +453,8 @@ public class GameServicesHandler : Persistent
         if (bIgnoreFurtherCloudReads)
         {
             // Folds elapsed time into the played total before writing.
-            timespanPlayedTime += DateTime.Now - timePlayStarted;
+            if (!bTimespanManuallyPaused)
+                timespanPlayedTime += DateTime.Now - timePlayStarted;
             timePlayStarted = DateTime.Now;
             if (mySavedGame == null)
             {
@@ -640,7 +641,9 @@ public class GameServicesHandler : Persistent
     /// </summary>
     protected override void Save()
     {
-        timespanPlayedTime += DateTime.Now - timePlayStarted;
+        // ManualPauseTime has already counted the time up to the pause.
+        if (!bTimespanManuallyPaused)
+            timespanPlayedTime += DateTime.Now - timePlayStarted;
         timePlayStarted = DateTime.Now;
 
         string strSave = (timespanPreviousPlayedTime + timespanPlayedTime).ToString();

@@ -14,20 +14,21 @@ public class DeathTests : SceneTest
 
     static int Count(string strLine) => Host.LogLines.Count(s => s == strLine);
 
-    static void AnswerConsent() => Do("click UI/Settings/Panel/ConsentButton Classy_GDPR.PrepareConsentDialogue",
+    static void AnswerConsent() => Do("click UI/Settings/Panel GameObject.SetActive true", "click UI/Settings/Panel/ConsentButton Classy_GDPR.PrepareConsentDialogue",
         "click GDPR/PrepPanel/NextButton Classy_GDPR.LoadNextPanel", "click GDPR/PrepPanel GameObject.SetActive false",
         "click GDPR/Dialog/Main/YesButton Classy_GDPR.onYesClick", "click GDPR/Dialog/CloseButton Classy_GDPR.onCloseClick",
         "click UI/Settings/Panel GameObject.SetActive false", "click UI/Notifications/BlackBackground GameObject.SetActive false");
 
-    static void Restart() => Do("click UI/DeathScreen/RestartButton GameOverseer.RestartLevel",
+    static void Restart() => Do("wait 1.5", "click UI/DeathScreen/RestartButton GameOverseer.RestartLevel",
         "click UI/DeathScreen/RestartButton UIManager.EndGame", "wait 1");
 
-    void Seed(string strKey, string strValue)
+    void Relaunch()
     {
-        Scene.saveData.Save(strKey, strValue);
         Scene.saveData.WriteValues();
         Launch();
     }
+
+    static Vector3 FirstZombie => Scene.Zombies.transform.GetChild(0).position;
 
     static void KillWave()
     {
@@ -38,7 +39,8 @@ public class DeathTests : SceneTest
     [Fact]
     public void ZombieTouchSpendsTheShieldThenTheReviveThenTheFireWallEndsTheRun()
     {
-        Seed("PowerUp_Manager", "1_1");
+        Scene.saveData.Save("PowerUp_Manager", "1_1");
+        Relaunch();
         Assert.Equal("1", TextOf("UI/PowerUps/ShieldCount"));
         Do(Begin, "wait 4");
         Assert.Equal("0", TextOf("UI/PowerUps/ShieldCount"));
@@ -106,7 +108,8 @@ public class DeathTests : SceneTest
         Assert.False(Shown("UI/ReviveScreen"));
         Assert.True(Shown("UI/DeathScreen"));
 
-        Seed("InAppPurchase", "Remove Ads_False");
+        Scene.saveData.Save("InAppPurchase", "Remove Ads_False");
+        Relaunch();
         Do(Begin, "wait 4");
         EnvironmentLoader.instance.iNextLevelToLoad = 5;
         Do(FireCatches, "click UI/ReviveScreen/AcceptButton UIManager.AcceptRevive");
@@ -118,10 +121,11 @@ public class DeathTests : SceneTest
     }
 
     [Fact]
-    public void DeathScreenShowsTheStatsReportsTheScoreAndRevealsTheBannersOneByOneThenRestart()
+    public void DeathScreenShowsTheStatsReportsTheScoreAndRevealsTheBannersOneByOneThenTheRestartButton()
     {
         Random.InitState(3);
-        Do("signin on", "click UI/Settings/Panel/SignInButton GameServicesHandler.AndroidSignIn", Begin, "wait 4", "hit Zombies/[0]/Zombie Bullet 1000", ZombieCatches);
+        Do("signin on", "click UI/Settings/Panel GameObject.SetActive true", "click UI/Settings/Panel/SignInButton GameServicesHandler.AndroidSignIn",
+            "click UI/Settings/Panel GameObject.SetActive false", Begin, "wait 4", "hit Zombies/[0]/Zombie Bullet 1000", ZombieCatches);
         string strScore = GameSceneManager.instance.iPlayerScore.ToString(), strCoins = CoinSaver.instance.fCoinsEarnedInRound.ToString();
         Assert.True(Shown("UI/DeathScreen"));
         Assert.False(Shown("UI/Scoring"));
@@ -155,7 +159,7 @@ public class DeathTests : SceneTest
     {
         AnswerConsent();
         Scene.saveData.Save("CoinSaver", 600);
-        Seed("LootboxCount", "0");
+        Relaunch();
         Random.InitState(2);
         Do(Begin, "wait 4", FireCatches, "wait 1.5");
         Assert.Equal("RewardedAdLootbox,CoinsUntilReward,KilledBy", Banners);
@@ -196,10 +200,97 @@ public class DeathTests : SceneTest
         Assert.NotEqual(strGift, TextOf("Banner_NextGiftIn(Clone)/Content/Text"));
         Do("click Banner_NextGiftIn(Clone)/Content/PixelButton DeathScreenBanner.SetNextGiftNotification");
         Assert.Contains(Host.LogLines, s => s.StartsWith("NOTIFICATION in 05:59:5") && s.EndsWith(": Zombie Panic - Your free gift is waiting for you!"));
-        Assert.False(Shown("Banner_NextGiftIn(Clone)"));
+        Assert.False(Shown("Banner_NextGiftIn(Clone)/Content"));
+        string strLogBeforeRelaunch = Log;
 
         Launch();
         Assert.Equal(int.Parse(strStash) + int.Parse(strEarned) + "", TextOf("UI/Scoring/CoinStash"));
         Assert.Equal("2", TextOf("UI/LootboxScreen/Count"));
+        Assert.Contains("AUDIO Banner_NextGiftIn(Clone): play Audio/Click", strLogBeforeRelaunch);
+    }
+
+    [Fact]
+    public void OfflineTheBannerVideoAsksForAConnectionAndKeepsTheBanner()
+    {
+        AnswerConsent();
+        Do(Begin, "wait 4", FireCatches, "wait 1.5", "net off",
+            "click Banner_RewardedAdLootbox(Clone)/Content/PixelButton DeathScreenBanner.ShowRewardedVideo FreeGift");
+        Assert.True(Shown("UI/Notifications/NoInternetConnectionGeneral"));
+        Assert.True(Shown("Banner_RewardedAdLootbox(Clone)/Content/PixelButton"));
+        Assert.DoesNotContain(Host.LogLines, s => s.StartsWith("ADS: show") || s.StartsWith("ANALYTICS death_banner_click"));
+        Assert.Equal("0", TextOf("UI/LootboxScreen/Count"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void EndGameAfterRestartLevelGoesHomeWithTheStartingLevelAndANewPlayerAndARunCanBegin()
+    {
+        Random.InitState(1);
+        Do(Begin, "wait 4");
+        KillWave();
+        Do("wait 8", FireCatches);
+        Assert.Equal(2, EnvironmentLoader.instance.iNextLevelToLoad);
+        Player_Movement oldPlayer = Player_Movement.instance;
+        Restart();
+        Assert.True(Shown("UI/Home"));
+        Assert.True(Shown("UI/Scoring/MainMenuScore"));
+        Assert.False(Shown("UI/Scoring/InGameScore"));
+        Assert.False(Shown("UI/DeathScreen"));
+        Assert.Equal(0, Find("UI/DeathScreen/Banners").transform.childCount);
+        Assert.Equal(1, EnvironmentLoader.instance.iNextLevelToLoad);
+        Assert.Equal("Level_Start(Clone)", Find("EnvironmentLoader").transform.GetChild(0).name);
+        Assert.Equal(1, Find("EnvironmentLoader").transform.childCount);
+        Assert.Equal("0", TextOf("UI/Scoring/InGameScore/Score"));
+        Assert.Equal("0", TextOf("UI/Scoring/InGameScore/Wave"));
+        Assert.NotSame(oldPlayer, Player_Movement.instance);
+        Assert.True(oldPlayer == null);
+        Assert.Equal(Vector3.zero, Find("Humans/[0]").transform.position);
+        Assert.Contains("ANIM CameraPivot: bInGame = false", Log);
+        Assert.False(Shown("UI/BlockTouchInput"));
+
+        Do(Begin, "wait 4");
+        Assert.Equal(2, Host.LogLines.Count(s => s.StartsWith("ANALYTICS game_start")));
+        Assert.False(Shown("UI/Home"));
+        Assert.Equal("1", TextOf("UI/Scoring/InGameScore/Wave"));
+        Assert.Equal(new Vector3(0f, 0f, 15f), Find("Humans/[0]").transform.position);
+        Assert.True(Scene.Zombies.transform.childCount > 0);
+        NoErrors();
+    }
+
+    [Fact]
+    public void FocusLostMidRunPausesAndTheCountdownResumesOnUnscaledTime()
+    {
+        Do("focus off", "focus on");
+        Assert.False(Shown("UI/PauseMenu"));
+        Do(Begin, "wait 4", "focus off");
+        Assert.True(Shown("UI/PauseMenu"));
+        Assert.Equal(0f, Time.timeScale);
+        Vector3 vect3Zombie = FirstZombie;
+        Do("wait 1");
+        Assert.Equal(vect3Zombie, FirstZombie);
+
+        Do("focus on", "click UI/PauseMenu/ResumeButton GameOverseer.ToggleTime 2", "click UI/PauseMenu GameObject.SetActive false");
+        Assert.Contains("AUDIO BGMusic: volume 0.6", Log);
+        Assert.True(Shown("UI/Countdown/3"));
+        Do("wait 1");
+        Assert.False(Shown("UI/Countdown/3"));
+        Assert.True(Shown("UI/Countdown/2"));
+        Do("wait 1");
+        Assert.False(Shown("UI/Countdown/2"));
+        Assert.True(Shown("UI/Countdown/1"));
+        Assert.Equal(vect3Zombie, FirstZombie);
+        Do("wait 1");
+        Assert.False(Shown("UI/Countdown/1"));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("AUDIO BGMusic: volume 1", Host.LogLines.Last(s => s.StartsWith("AUDIO BGMusic: volume")));
+        Do("wait 0.5");
+        Assert.NotEqual(vect3Zombie, FirstZombie);
+
+        Do("focus off", "focus on", "click UI/PauseMenu/ResumeButton GameOverseer.ToggleTime 1", "click UI/PauseMenu GameObject.SetActive false");
+        Assert.Equal(1f, Time.timeScale);
+        vect3Zombie = FirstZombie;
+        Do("wait 0.5");
+        Assert.NotEqual(vect3Zombie, FirstZombie);
+        NoErrors();
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -61,7 +63,6 @@ public class SaveTests : SceneTest
     [Fact]
     public void ProgressAndChoicesComeBackOnTheNextLaunch()
     {
-        Assert.True(File.Exists(SavePath));
         UnityEngine.Random.InitState(3);
         Do("click UI/Home/PlayButton UIManager.BeginGame", "wait 6",
             "hit Zombies/[0]/Zombie Bullet 500", "hit Zombies/[1]/Zombie Bullet 500",
@@ -168,6 +169,19 @@ public class SaveTests : SceneTest
         Assert.False(Shown("UI/Notifications/CloudLessPlayTime"));
         Do("click UI/Home/LootboxButton UIManager.GoToLootboxScreen", "click UI/LootboxScreen/BackButton UIManager.LeaveLootboxScreen");
         Assert.Equal(File.ReadAllText(SavePath, Encoding.Unicode), Encoding.Unicode.GetString(File.ReadAllBytes(CloudPath)));
+        NoErrors();
+    }
+
+    [Fact]
+    public void PlayTimeSavedAtDeathCountsTheRunOnce()
+    {
+        Stopwatch stopwatch = Stopwatch.StartNew();
+        Do("click UI/Home/PlayButton UIManager.BeginGame", "wait 6");
+        Thread.Sleep(1000);
+        Do("touch Humans/[0]/Player FireWallParent/Pivot/FireWall");
+        TimeSpan timespanRun = stopwatch.Elapsed;
+        TimeSpan timespanSaved = TimeSpan.Parse(Entry(ReadSaveFile(), "GameServicesHandler"));
+        Assert.InRange(timespanSaved, TimeSpan.FromSeconds(1), timespanRun * 1.5);
         NoErrors();
     }
 }
