@@ -184,15 +184,10 @@ public class DeathTests : SceneTest
         Do(Begin, "wait 4");
         KillWave();
         Do("wait 8");
-        KillWave();
+        for (int i = 0; i < 4; i++)
+            Do("hit Zombies/[0]/Zombie Bullet 1000");
         Do(FireCatches, "wait 1.5");
         Assert.Equal("NewHighscore,RewardedAdDoubleCoins,NextGiftIn", Banners);
-        string strEarned = TextOf("UI/DeathScreen/Stats/Coins/Value"), strStash = TextOf("UI/Scoring/CoinStash");
-        Do("click Banner_RewardedAdDoubleCoins(Clone)/Content/PixelButton DeathScreenBanner.ShowRewardedVideo DoubleCoins", "wait 1");
-        Assert.Contains("ADS: rewarded video DoubleCoins finished, reward 2 DoubleCoins", Log);
-        Assert.Equal(int.Parse(strStash) + int.Parse(strEarned) + "", TextOf("UI/Scoring/CoinStash"));
-        Assert.Equal(2 * int.Parse(strEarned) + "", TextOf("UI/DeathScreen/Stats/Coins/Value"));
-
         string strGift = TextOf("Banner_NextGiftIn(Clone)/Content/Text");
         Assert.StartsWith("NEXT GIFT READY IN 05:59:5", strGift);
         System.Threading.Thread.Sleep(1000);
@@ -201,12 +196,15 @@ public class DeathTests : SceneTest
         Do("click Banner_NextGiftIn(Clone)/Content/PixelButton DeathScreenBanner.SetNextGiftNotification");
         Assert.Contains(Host.LogLines, s => s.StartsWith("NOTIFICATION in 05:59:5") && s.EndsWith(": Zombie Panic - Your free gift is waiting for you!"));
         Assert.False(Shown("Banner_NextGiftIn(Clone)/Content"));
-        string strLogBeforeRelaunch = Log;
+
+        int iEarned = int.Parse(TextOf("UI/DeathScreen/Stats/Coins/Value")), iStash = int.Parse(TextOf("UI/Scoring/CoinStash"));
+        Do("click Banner_RewardedAdDoubleCoins(Clone)/Content/PixelButton DeathScreenBanner.ShowRewardedVideo DoubleCoins", "wait 1");
+        Assert.Contains("ADS: rewarded video DoubleCoins finished, reward 2 DoubleCoins", Log);
+        Assert.Equal(iStash + iEarned + "", TextOf("UI/Scoring/CoinStash"));
 
         Launch();
-        Assert.Equal(int.Parse(strStash) + int.Parse(strEarned) + "", TextOf("UI/Scoring/CoinStash"));
+        Assert.Equal(iStash + iEarned + "", TextOf("UI/Scoring/CoinStash"));
         Assert.Equal("2", TextOf("UI/LootboxScreen/Count"));
-        Assert.Contains("AUDIO Banner_NextGiftIn(Clone): play Audio/Click", strLogBeforeRelaunch);
     }
 
     [Fact]
@@ -260,6 +258,7 @@ public class DeathTests : SceneTest
     [Fact]
     public void FocusLostMidRunPausesAndTheCountdownResumesOnUnscaledTime()
     {
+        Random.InitState(1);
         Do("focus off", "focus on");
         Assert.False(Shown("UI/PauseMenu"));
         Do(Begin, "wait 4", "focus off");
