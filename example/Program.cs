@@ -99,8 +99,13 @@ public static class Commands
             case "hit": Hit(Object(Arg(1)), Arg(2), Float(Arg(3))); break;
             case "touch":
                 GameObject other = Object(Arg(2));
-                Trigger(Object(Arg(1)), other.GetComponent<Collider>() ?? other.GetComponentInChildren<Collider>(true)
-                    ?? throw new ArgumentException("no Collider on " + Arg(2)));
+                Collider collider = other.GetComponent<Collider>() ?? other.GetComponentInChildren<Collider>(true)
+                    ?? throw new ArgumentException("no Collider on " + Arg(2));
+                Collider own = Object(Arg(1)).GetComponent<Collider>();
+                // As in physics, a collider that is off or on an inactive object touches nothing.
+                if (!collider.enabled || !collider.gameObject.activeInHierarchy || (own != null && !own.enabled))
+                    throw new ArgumentException("no contact: a collider of " + Arg(1) + " or " + Arg(2) + " is off");
+                Trigger(Object(Arg(1)), collider);
                 break;
             case "event": Object(Arg(1)).SendMessage(Arg(2)); break;
             case "drag": Drag(Float(Arg(1)), Float(Arg(2))); break;

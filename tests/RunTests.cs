@@ -125,7 +125,7 @@ public class RunTests : SceneTest
         Assert.Equal("105", TextOf("UI/Scoring/InGameScore/Score"));
         Assert.Equal(5, Host.LogLines.Count(s => s == "AUDIO WeaponManager: play Audio/EnemyHit"));
 
-        Do("touch Humans/[0]/Player FireWallParent/Pivot/FireWall");
+        Do("wait 8", "touch Humans/[0]/Player FireWallParent/Pivot/FireWall");
         Assert.Contains("ANALYTICS game_end {CoinsEarned=32, ZombiesKilled=5, CauseOfDeath=FireWall}", Log);
         NoErrors();
     }
