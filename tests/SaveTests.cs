@@ -143,6 +143,7 @@ public class SaveTests : SceneTest
         Do("click UI/Notifications/CloudMorePlayTime GameServicesHandler.WriteDataFromCloudAndReload", "wait 1");
         Assert.Equal("777", TextOf(CoinStash));
         Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("Runner", TextOf("UI/CharacterSelect/CharacterCarousel/Name"));
 
         Launch();
         Assert.Equal("777", TextOf(CoinStash));
