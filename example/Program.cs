@@ -186,12 +186,8 @@ public static class Commands
     {
         if (type == typeof(bool))
             return strArg == "on" || strArg == "1" || (strArg == "off" || strArg == "0" ? false : bool.Parse(strArg));
-        if (type.IsEnum)
-            return Enum.Parse(type, strArg, true);
         if (type == typeof(GameObject))
             return Object(strArg);
-        if (typeof(Component).IsAssignableFrom(type))
-            return Object(strArg).GetComponent(type) ?? throw new ArgumentException("no " + type.Name + " on " + strArg);
         return System.Convert.ChangeType(strArg, type, CultureInfo.InvariantCulture);
     }
 

@@ -10,9 +10,8 @@ using UnityStandardAssets.CrossPlatformInput;
 
 public static class Scene
 {
-    // Objects a test may want without a path walk (paths: /tmp/plan/scene.md).
-    public static GameObject Root, UI, Home, Scoring, InGame, DeathScreen, ReviveScreen, Shop, PowerUps, LootboxScreen,
-        PauseMenu, Countdown, Settings, Notifications, GDPR, Humans, Zombies, Wheel;
+    // Objects the host and the tests want without a path walk.
+    public static GameObject Root, Humans, Zombies, Wheel;
     public static SaveData saveData;
 
     /// <summary>Builds everything under an inactive root, then activates it, so every Awake sees its fields.
@@ -100,33 +99,33 @@ public static class Scene
             ("bgMusicInGame", "Audio/Music_InGame"));
 
         // ---- UI: the main canvas (the consent dialogue hides it as the home screen's parent) ----
-        UI = Make("UI", Root);
-        Add<Canvas>(UI);
+        GameObject ui = Make("UI", Root);
+        Add<Canvas>(ui);
 
-        Home = Make("Home", UI);
-        Label("PlayButton", Home, "TAP TO PLAY");
-        Label("ShopButton", Home, "SHOP");
-        Label("PowerUpsButton", Home, "POWER-UPS");
-        GameObject leaderboardButton = Label("LeaderboardButton", Home, "LEADERBOARD", true, true);
-        GameObject lootboxButton = Label("LootboxButton", Home, "CHESTS");
+        GameObject home = Make("Home", ui);
+        Label("PlayButton", home, "TAP TO PLAY");
+        Label("ShopButton", home, "SHOP");
+        Label("PowerUpsButton", home, "POWER-UPS");
+        GameObject leaderboardButton = Label("LeaderboardButton", home, "LEADERBOARD", true, true);
+        GameObject lootboxButton = Label("LootboxButton", home, "CHESTS");
         Add<Animator>(lootboxButton);
         Add<GoToLootboxScreenButton>(lootboxButton);
-        Label("SettingsButton", Home, "SETTINGS");
-        GameObject rewardedAdContent = Make("RewardedAdContent", Home);
+        Label("SettingsButton", home, "SETTINGS");
+        GameObject rewardedAdContent = Make("RewardedAdContent", home);
         GameObject offer = Make("Offer", rewardedAdContent, false);
         Label("Text", offer, "WATCH AN AD FOR BONUS COINS");
         Label("Button", offer, "WATCH");
         Add<RewardedAdContent>(rewardedAdContent);
 
-        Scoring = Make("Scoring", UI);
-        GameObject coinStash = Label("CoinStash", Scoring, "0");
-        GameObject mainMenuScore = Make("MainMenuScore", Scoring), highScore = Label("HighScore", mainMenuScore, "0");
-        GameObject inGameScore = Make("InGameScore", Scoring, false);
+        GameObject scoring = Make("Scoring", ui);
+        GameObject coinStash = Label("CoinStash", scoring, "0");
+        GameObject mainMenuScore = Make("MainMenuScore", scoring), highScore = Label("HighScore", mainMenuScore, "0");
+        GameObject inGameScore = Make("InGameScore", scoring, false);
         Set(gameSceneManager, "textPlayerScore", Label("Score", inGameScore, "0"));
         Set(gameSceneManager, "textWaveNumber", Label("Wave", inGameScore, "0"));
 
         // Home-screen select buttons and the three carousels' controls.
-        GameObject charSelectUI = Make("CharacterSelect", UI);
+        GameObject charSelectUI = Make("CharacterSelect", ui);
         GameObject charSelectButton = Label("CharSelectButton", charSelectUI, "CHARACTERS", true, true);
         Label("SkinSelectButton", charSelectUI, "SKINS");
         GameObject envSelectButton = Label("EnvSelectButton", charSelectUI, "MAPS", true, true);
@@ -147,68 +146,68 @@ public static class Scene
         Tog("RandomToggle", envCarousel);
 
         // In-game HUD: UIManager.Start moves children 0 and 1 on narrow screens.
-        InGame = Make("InGame", UI, false);
-        Label("PauseButton", InGame, "PAUSE");
-        Label("FireButton", InGame, "FIRE");
+        GameObject inGame = Make("InGame", ui, false);
+        Label("PauseButton", inGame, "PAUSE");
+        Label("FireButton", inGame, "FIRE");
 
         // Death screen: child 1 restart button, child 2 stats (wave/0, score/0, coins/2), child 3 banners.
-        DeathScreen = Make("DeathScreen", UI, false);
-        Label("Title", DeathScreen, "GAME OVER");
-        Label("RestartButton", DeathScreen, "RESTART", false);
-        GameObject stats = Make("Stats", DeathScreen);
+        GameObject deathScreen = Make("DeathScreen", ui, false);
+        Label("Title", deathScreen, "GAME OVER");
+        Label("RestartButton", deathScreen, "RESTART", false);
+        GameObject stats = Make("Stats", deathScreen);
         Label("Value", Make("Wave", stats), "0");
         Label("Value", Make("Score", stats), "0");
         GameObject coins = Make("Coins", stats);
         Label("Label", coins, "COINS");
         Make("Icon", coins);
         Label("Value", coins, "0");
-        Make("Banners", DeathScreen);
+        Make("Banners", deathScreen);
 
-        ReviveScreen = Make("ReviveScreen", UI, false);
-        Add<Animator>(ReviveScreen);
-        Label("Title", ReviveScreen, "REVIVE?");
-        Label("AcceptButton", ReviveScreen, "REVIVE");
-        Label("DeclineButton", ReviveScreen, "NO THANKS");
+        GameObject reviveScreen = Make("ReviveScreen", ui, false);
+        Add<Animator>(reviveScreen);
+        Label("Title", reviveScreen, "REVIVE?");
+        Label("AcceptButton", reviveScreen, "REVIVE");
+        Label("DeclineButton", reviveScreen, "NO THANKS");
 
         // Shop: child 2 / child 1 (scroll view, ScrollViewItemScaler) / child 0 the item list.
-        Shop = Make("Shop", UI, false);
-        Label("Title", Shop, "SHOP");
-        Label("BackButton", Shop, "BACK");
-        GameObject itemArea = Make("ItemArea", Shop);
+        GameObject shop = Make("Shop", ui, false);
+        Label("Title", shop, "SHOP");
+        Label("BackButton", shop, "BACK");
+        GameObject itemArea = Make("ItemArea", shop);
         Make("Frame", itemArea);
         GameObject scrollView = Make("ScrollView", itemArea), items = Make("Items", scrollView);
-        Add<ScrollViewItemScaler>(scrollView, ("fMinimumItemScale", 0.8f), ("fScaleDistance", 800f));
-        GameObject itemDetails = Make("ItemDetails", Shop, false);
+        Add<ScrollViewItemScaler>(scrollView);
+        GameObject itemDetails = Make("ItemDetails", shop, false);
         GameObject[] detailTexts = { Label("DescriptionShadow", itemDetails, ""), Label("Description", itemDetails, "") };
-        Label("RestoreButton", Shop, "RESTORE PURCHASES");
-        GameObject loadingItems = Label("LoadingItems", Shop, "LOADING...", false);
-        GameObject loadingItemsFailed = Label("LoadingItemsFailed", Shop, "THE SHOP IS UNAVAILABLE", false);
+        Label("RestoreButton", shop, "RESTORE PURCHASES");
+        GameObject loadingItems = Label("LoadingItems", shop, "LOADING...", false);
+        GameObject loadingItemsFailed = Label("LoadingItemsFailed", shop, "THE SHOP IS UNAVAILABLE", false);
 
-        PowerUps = Make("PowerUps", UI, false);
-        GameObject shieldCount = Label("ShieldCount", PowerUps, "0"), reviveCount = Label("ReviveCount", PowerUps, "0");
-        Label("BackButton", PowerUps, "BACK");
+        GameObject powerUps = Make("PowerUps", ui, false);
+        GameObject shieldCount = Label("ShieldCount", powerUps, "0"), reviveCount = Label("ReviveCount", powerUps, "0");
+        Label("BackButton", powerUps, "BACK");
 
-        LootboxScreen = Make("LootboxScreen", UI, false);
-        GameObject lootboxCountLabel = Label("Count", LootboxScreen, "0"), prizeName = Label("PrizeName", LootboxScreen, "");
-        GameObject openButton = Label("OpenButton", LootboxScreen, "OPEN");
-        GameObject claimButton = Label("ClaimButton", LootboxScreen, "CLAIM", false);
-        GameObject usePreviousButton = Label("UsePreviousButton", LootboxScreen, "KEEP PREVIOUS", false);
-        GameObject rerollButton = Label("RerollButton", LootboxScreen, "REROLL (AD)", false);
-        Label("BackButton", LootboxScreen, "BACK");
+        GameObject lootboxScreen = Make("LootboxScreen", ui, false);
+        GameObject lootboxCountLabel = Label("Count", lootboxScreen, "0"), prizeName = Label("PrizeName", lootboxScreen, "");
+        GameObject openButton = Label("OpenButton", lootboxScreen, "OPEN");
+        GameObject claimButton = Label("ClaimButton", lootboxScreen, "CLAIM", false);
+        GameObject usePreviousButton = Label("UsePreviousButton", lootboxScreen, "KEEP PREVIOUS", false);
+        GameObject rerollButton = Label("RerollButton", lootboxScreen, "REROLL (AD)", false);
+        Label("BackButton", lootboxScreen, "BACK");
 
-        PauseMenu = Make("PauseMenu", UI, false);
-        Label("Title", PauseMenu, "PAUSED");
-        Label("ResumeButton", PauseMenu, "RESUME");
+        GameObject pauseMenu = Make("PauseMenu", ui, false);
+        Label("Title", pauseMenu, "PAUSED");
+        Label("ResumeButton", pauseMenu, "RESUME");
 
-        Countdown = Make("Countdown", UI);
+        GameObject countdown = Make("Countdown", ui);
         foreach (string strCount in new[] { "3", "2", "1" })
-            Label(strCount, Countdown, strCount, false);
-        GameObject shield = Label("Shield", UI, "SHIELD ACTIVE", false);
+            Label(strCount, countdown, strCount, false);
+        GameObject shield = Label("Shield", ui, "SHIELD ACTIVE", false);
 
         // Settings: child 0 is the panel (the consent dialogue hides and reopens it).
-        Settings = Make("Settings", UI);
-        GameObject panel = Make("Panel", Settings, false);
-        Add<SettingsMenu>(Settings, ("gameobjSignInButton", Label("SignInButton", panel, "SIGN IN")),
+        GameObject settings = Make("Settings", ui);
+        GameObject panel = Make("Panel", settings, false);
+        Add<SettingsMenu>(settings, ("gameobjSignInButton", Label("SignInButton", panel, "SIGN IN")),
             ("gameobjSignOutButton", Label("SignOutButton", panel, "SIGN OUT", false)), ("toggleFish", Tog("FishToggle", panel, true)));
         GameObject purchases = Make("Purchases", panel);
         Tog("UnlockAllToggle", purchases);
@@ -216,32 +215,32 @@ public static class Scene
         Label("ConsentButton", panel, "AD CONSENT");
         Add<HowToEnableGameServices>(Label("HowToEnableGameServices", panel, "GAME SERVICES"));
 
-        GameObject tutorials = Make("Tutorials", UI);
-        GameObject joysticks = Make("Joysticks", UI);
+        GameObject tutorials = Make("Tutorials", ui);
+        GameObject joysticks = Make("Joysticks", ui);
         Add<JoystickPositionMaker>(joysticks, ("joystickLeft", Add<Joystick>(Make("JoystickLeft", joysticks))),
             ("joystickRight", Add<Joystick>(Make("JoystickRight", joysticks))));
-        Set(gameSceneManager, "animScreenFlash", Add<Animator>(Make("ScreenFlash", UI)));
+        Set(gameSceneManager, "animScreenFlash", Add<Animator>(Make("ScreenFlash", ui)));
 
         // Popups, each closed by its own button (click PATH GameObject.SetActive false).
-        Notifications = Make("Notifications", UI);
-        GameObject Popup(string strName, string strText) => Label(strName, Notifications, strText, false);
-        GameObject blackBackground = Make("BlackBackground", Notifications, false);
+        GameObject notifications = Make("Notifications", ui);
+        GameObject Popup(string strName, string strText) => Label(strName, notifications, strText, false);
+        GameObject blackBackground = Make("BlackBackground", notifications, false);
         GameObject noInternet = Popup("NoInternetConnection", "NO INTERNET CONNECTION");
         GameObject noInternetGeneral = Popup("NoInternetConnectionGeneral", "PLEASE CONNECT TO THE INTERNET");
-        GameObject popupSetUnlockAll = Make("PopupSetUnlockAll", Notifications, false);
+        GameObject popupSetUnlockAll = Make("PopupSetUnlockAll", notifications, false);
         Tog("Toggle", Make("Content", Make("Box", popupSetUnlockAll)));
         Label("ConfirmButton", popupSetUnlockAll, "OK");
         // The cloud-save popups stay active; their animators pop them up.
-        GameObject cloudSaveSuccess = Make("PopupCloudSaveSuccess", Notifications), cloudSaveFail = Make("PopupCloudSaveFail", Notifications);
+        GameObject cloudSaveSuccess = Make("PopupCloudSaveSuccess", notifications), cloudSaveFail = Make("PopupCloudSaveFail", notifications);
 
-        Add<UIManager>(UI, ("strUniqueIdentifier", "UIManager"), ("saveData", saveData),
-            ("gameobjHomeScreen", Home), ("gameobjInGame", InGame), ("gameobjScoring", Scoring),
-            ("gameobjCharacterSelect", charSelectUI), ("gameobjDeathScreen", DeathScreen), ("gameobjShopScreen", Shop),
-            ("gameobjPowerUpMenu", PowerUps), ("iPlayerDefaultMovementSpeed", 20),
+        Add<UIManager>(ui, ("strUniqueIdentifier", "UIManager"), ("saveData", saveData),
+            ("gameobjHomeScreen", home), ("gameobjInGame", inGame), ("gameobjScoring", scoring),
+            ("gameobjCharacterSelect", charSelectUI), ("gameobjDeathScreen", deathScreen), ("gameobjShopScreen", shop),
+            ("gameobjPowerUpMenu", powerUps), ("iPlayerDefaultMovementSpeed", 20),
             ("animMainCameraPivot", Add<Animator>(cameraPivot)), ("animMainCamera", Add<Animator>(mainCamera)),
-            ("gobjClearTouchBlocker", Make("ClearTouchBlocker", UI, false)), ("tformRewardedAdContent", rewardedAdContent),
-            ("gObjReviveScreen", ReviveScreen), ("transformPlayerMovementTarget", playerTarget),
-            ("gameobjPauseMenu", PauseMenu), ("gameobjBlockTouchInput", Make("BlockTouchInput", UI)), ("gameobjNotifications", Notifications),
+            ("gobjClearTouchBlocker", Make("ClearTouchBlocker", ui, false)), ("tformRewardedAdContent", rewardedAdContent),
+            ("gObjReviveScreen", reviveScreen), ("transformPlayerMovementTarget", playerTarget),
+            ("gameobjPauseMenu", pauseMenu), ("gameobjBlockTouchInput", Make("BlockTouchInput", ui)), ("gameobjNotifications", notifications),
             ("transformCharSelectButton", charSelectButton), ("transformEnvSelectButton", envSelectButton),
             ("transformLeaderboardButton", leaderboardButton), ("gameobjInGameScore", inGameScore), ("gameobjMainMenuScore", mainMenuScore),
             ("fTimeBetweenRateUs", 72f), ("fTimeBetweenChestVideoAd", 6f), ("fTimeBetweenChestReminder", 30f),
@@ -259,14 +258,14 @@ public static class Scene
         }
         Add<GameOverseer>(Manager("GameOverseer"), ("fAgentSpeed", new[] { 3.5f, 7f, 3f, 2.5f, 3f }),
             ("fAgentAngularSpeed", new[] { 120f, 180f, 120f, 90f, 120f }), ("fAgentAcceleration", new[] { 8f, 14f, 8f, 6f, 8f }),
-            ("transformCountdown", Countdown));
+            ("transformCountdown", countdown));
         Persist<CoinSaver>(Manager("CoinSaver"), ("textCoinStash", coinStash));
         Persist<ScoreSaver>(Manager("ScoreSaver"), ("textHighScore", highScore));
         Persist<PowerUp_Manager>(Manager("PowerUp_Manager"), ("textShieldCount", shieldCount), ("textReviveCount", reviveCount),
             ("gameobjShield", shield));
         GameObject lootboxCount = Manager("LootboxCount", typeof(AudioSource), typeof(AudioPlayer));
         Persist<LootboxCount>(lootboxCount, ("iLootboxPrice", 500), ("sfxLootboxPurchaseSuccess", "Audio/LootboxBuy"),
-            ("sfxLootboxPurchaseFailure", "Audio/LootboxFail"), ("audioPlayer", lootboxCount), ("gameobjLootboxScreen", LootboxScreen),
+            ("sfxLootboxPurchaseFailure", "Audio/LootboxFail"), ("audioPlayer", lootboxCount), ("gameobjLootboxScreen", lootboxScreen),
             ("prefabLootbox", "Lootbox"), ("transformLootboxParent", lootboxParent), ("textLootboxCount", lootboxCountLabel),
             ("textPrizeName", prizeName), ("gameobjOpenLootboxButton", openButton), ("gameobjClaimPrizeButton", claimButton),
             ("gameobjUsePreviousButton", usePreviousButton), ("gameobjRerollButton", rerollButton));
@@ -328,18 +327,18 @@ public static class Scene
         Manager("LanguageLoader", typeof(LanguageLoader));
 
         // Consent dialogue, outside the UI it hides: PrepPanel, Dialog (mainPanel's parent), loading.
-        GDPR = Make("GDPR", Root);
-        GameObject prepPanel = Make("PrepPanel", GDPR, false);
+        GameObject gdpr = Make("GDPR", Root);
+        GameObject prepPanel = Make("PrepPanel", gdpr, false);
         Label("Text", prepPanel, "WE CARE ABOUT YOUR PRIVACY");
         Label("NextButton", prepPanel, "NEXT");
         Label("NoButton", prepPanel, "NO THANKS");
-        GameObject dialog = Make("Dialog", GDPR, false), mainPanel = Make("Main", dialog), mainText = Label("Text", mainPanel, "");
+        GameObject dialog = Make("Dialog", gdpr, false), mainPanel = Make("Main", dialog), mainText = Label("Text", mainPanel, "");
         Label("YesButton", mainPanel, "YES");
         Label("NoButton", mainPanel, "NO");
         Label("PrivacyPolicyButton", mainPanel, "PRIVACY POLICY");
-        Add<Classy_GDPR>(GDPR, ("strGameName", "ZOMBIE PANIC"), ("PrepPanel", prepPanel), ("mainPanel", mainPanel),
+        Add<Classy_GDPR>(gdpr, ("strGameName", "ZOMBIE PANIC"), ("PrepPanel", prepPanel), ("mainPanel", mainPanel),
             ("yesPanel", Label("Yes", dialog, "THANK YOU", false)), ("noPanel", Label("No", dialog, "YOU WILL SEE LESS RELEVANT ADS", false)),
-            ("LoadingAppodeal", Label("LoadingAppodeal", GDPR, "LOADING...", false)), ("mainText", mainText));
+            ("LoadingAppodeal", Label("LoadingAppodeal", gdpr, "LOADING...", false)), ("mainText", mainText));
         Add<GDPRExitButton>(dialog, ("gameobjExitButton", Label("ExitButton", dialog, "BACK", false)));
         Label("CloseButton", dialog, "CLOSE");
 
@@ -378,7 +377,7 @@ public static class Scene
         return go;
     }
 
-    public static T Add<T>(GameObject go, params (string, object)[] fields) where T : Component
+    static T Add<T>(GameObject go, params (string, object)[] fields) where T : Component
     {
         T component = go.AddComponent<T>();
         foreach ((string strField, object value) in fields)
@@ -394,22 +393,19 @@ public static class Scene
         return component;
     }
 
-    /// <summary>Sets a field (private or inherited too) or property, converting: a string is an asset's or
-    /// prefab's Resources path; a GameObject gives its Transform or component of the field's type.</summary>
+    /// <summary>Sets a field (private or inherited too), converting: a string is an asset's or prefab's
+    /// Resources path; a GameObject gives its Transform or component of the field's type.</summary>
     public static void Set(object target, string strField, object value)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         for (Type type = target.GetType(); type != null; type = type.BaseType)
         {
             FieldInfo field = type.GetField(strField, flags);
-            PropertyInfo property = field == null ? type.GetProperty(strField, flags) : null;
             if (field != null)
+            {
                 field.SetValue(target, Convert(value, field.FieldType));
-            else if (property != null && property.CanWrite)
-                property.SetValue(target, Convert(value, property.PropertyType));
-            else
-                continue;
-            return;
+                return;
+            }
         }
         Warn("no field " + target.GetType().Name + "." + strField);
     }

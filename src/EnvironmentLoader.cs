@@ -20,8 +20,8 @@ public class EnvironmentLoader : MonoBehaviour
 	public GameObject[] prefabLevels;
 	[Tooltip("Per prefab: bit d set means the level is open in direction d (1 +z, 2 +x, 4 -z, 8 -x)")]
 	public int[] iLevelExitMasks;
-	public float fLevelSpacing = 100f;
-	public float fFireWallBackOffset = 50f;
+	private const float fLevelSpacing = 100f;
+	private const float fFireWallBackOffset = 50f;
 
 	[Header("Loaded")]
 	public GameObject gameobjStartingLevel;
@@ -108,8 +108,7 @@ public class EnvironmentLoader : MonoBehaviour
 		int iDirection = lstOpenExits[UnityEngine.Random.Range(0, lstOpenExits.Count)];
 
 		// DistanceFog.instance is still the fog of the level being left, the last one woken.
-		if(DistanceFog.instance != null)
-			DistanceFog.instance.ClearFogInDirection(iDirection);
+		DistanceFog.instance.ClearFogInDirection(iDirection);
 
 		// Both are read by the new level's spawners and fog when they start.
 		iLoadInDirection = iDirection;
@@ -135,7 +134,6 @@ public class EnvironmentLoader : MonoBehaviour
 		Player_Movement.instance.transformTarget = UIManager.instance.transformPlayerMovementTarget;
 		Player_Movement.instance.bPlayerReachedTarget = false;
 
-		// The wall of the cleared level goes out and waits behind the new one to be kindled.
 		QuenchFirewalls();
 		PlaceFireWall(gameobjLevel, iDirection);
 
@@ -145,19 +143,13 @@ public class EnvironmentLoader : MonoBehaviour
 
 	internal void QuenchFirewalls()
 	{
+		// Each child of the parent is a pivot whose child 0 is a wall.
 		for(int i = 0; i < transformFireWallParent.childCount; i++)
 		{
-			Transform transformPivot = transformFireWallParent.GetChild(i);
-			if(transformPivot.childCount == 0)
-				continue;
-
-			FireWall fireWall = transformPivot.GetChild(0).GetComponent<FireWall>();
-			if(fireWall != null)
-			{
-				// Also drops a kindling still pending, which would light the wall after the reset.
-				fireWall.CancelInvoke();
-				fireWall.Reset();
-			}
+			FireWall fireWall = transformFireWallParent.GetChild(i).GetChild(0).GetComponent<FireWall>();
+			// Also drops a kindling still pending, which would light the wall after the reset.
+			fireWall.CancelInvoke();
+			fireWall.Reset();
 		}
 	}
 
@@ -191,10 +183,6 @@ public class EnvironmentLoader : MonoBehaviour
 
 	private void PlaceMovementTarget(GameObject gameobjLevel)
 	{
-		// Guards a level built before UIManager has woken.
-		if(UIManager.instance == null)
-			return;
-
 		UIManager.instance.transformPlayerMovementTarget.position = TargetPoint(gameobjLevel).position;
 	}
 
@@ -204,10 +192,10 @@ public class EnvironmentLoader : MonoBehaviour
 		transformFireWallParent.rotation = Quaternion.Euler(0f, 90f * iDirection, 0f);
 	}
 
+	// Every level prefab has a child "Target", where the player stands for the level's wave.
 	private Transform TargetPoint(GameObject gameobjLevel)
 	{
-		Transform transformTarget = gameobjLevel.transform.Find("Target");
-		return transformTarget != null ? transformTarget : gameobjLevel.transform;
+		return gameobjLevel.transform.Find("Target");
 	}
 
 	private Vector3 DirectionVector(int iDirection)

@@ -249,7 +249,6 @@ public class LootboxCount : Persistent
     {
         KeepPrize();
 
-        // The opened chest makes way for the next one, if there is one.
         if (gameobjLootbox != null)
         {
             Destroy(gameobjLootbox);

@@ -31,11 +31,6 @@ public class Player_Movement : MonoBehaviour
         // The zombies chase whatever is declared here.
         EnemyBehaviour.playerMovement = this;
         EnemyBehaviour.playerTransform = transform;
-
-        if (UIManager.instance != null)
-        {
-            iMovementSpeed = UIManager.instance.iPlayerDefaultMovementSpeed;
-        }
     }
 
     internal void DeclareCharSelectOption()
@@ -137,13 +132,8 @@ public class Player_Movement : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // A display copy or an already dead player cannot die (again).
-        if (bIsCharSelectOption || bIsDead || instance != this)
-        {
-            return;
-        }
-
-        if (other.tag == "FireWall")
+        // Display copies stand in the carousels and never die; a dead player's collider is off.
+        if (!bIsCharSelectOption && other.tag == "FireWall")
         {
             UIManager.instance.TryActivatePlayerDeathReviveScreen("FireWall");
         }

@@ -15,7 +15,7 @@ public class PowerUp_Manager : Persistent
 
     [Header("Shield")]
     public GameObject gameobjShield;
-    public float fShieldDuration = 5f;
+    private const float fShieldDuration = 5f;
 
     private int iShieldCount;
     private int iReviveCount;

@@ -7,10 +7,9 @@ using UnityEngine;
 /// </summary>
 public class ScrollViewItemScaler : MonoBehaviour
 {
-    [Tooltip("Scale of a listing at or beyond fScaleDistance from the centre")]
-    public float fMinimumItemScale = 0.8f;
-    [Tooltip("Distance from the view's centre at which a listing reaches its minimum scale")]
-    public float fScaleDistance = 800f;
+    // A listing this far from the view's centre, or further, has the minimum scale.
+    private const float fScaleDistance = 800f;
+    private const float fMinimumItemScale = 0.8f;
 
     private List<Transform> lstItemTransforms = new List<Transform>();
 

@@ -18,12 +18,11 @@ public class WaveSpawner : MonoBehaviour
 
     public PoolManager poolManager;
 
-    [Header("Wave size and pace")]
-    public int iZombiesFirstWave = 8;
-    public int iZombiesAddedPerWave = 4;
-    public float fSpawnSpeedUpPerWave = 0.005f;
-    [Tooltip("Must stay below 0.1, the sub spawners' base repeat interval")]
-    public float fMaxSpawnSpeedUp = 0.06f;
+    private const int iZombiesFirstWave = 8;
+    private const int iZombiesAddedPerWave = 4;
+    private const float fSpawnSpeedUpPerWave = 0.005f;
+    // Must stay below 0.1, the sub spawners' base repeat interval.
+    private const float fMaxSpawnSpeedUp = 0.06f;
 
     // Read by the sub spawners when they start spawning: later waves come faster.
     internal static float fTimeBetweenSpawnsIncrease = 0f;

@@ -13,7 +13,7 @@ public class ZREnvironment : ScriptableObject
 		Loot
 	}
 
-	// The default name of the environment, eg "City"; the spawn FX are found under its upper case
+	// The default name of the environment, eg "City"; the spawn FX are found under it in upper case
 	public string strName;
 
 	// The name shown in the environment carousel

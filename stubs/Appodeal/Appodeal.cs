@@ -11,12 +11,7 @@ namespace AppodealAds.Unity.Api
         public const int INTERSTITIAL = 1;
         public const int REWARDED_VIDEO = 2;
 
-        public enum LogLevel
-        {
-            None,
-            Debug,
-            Verbose
-        }
+        public enum LogLevel { None }
 
         /// <summary>When true, a shown rewarded video closes unfinished (set by the host or a test).</summary>
         public static bool ViewerSkips = false;

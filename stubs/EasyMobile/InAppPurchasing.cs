@@ -22,7 +22,6 @@ namespace EasyMobile
         static bool bInitialized;
         static readonly List<IAPProduct> lstProducts = new List<IAPProduct>();
 
-        /// <summary>Reads Host.ResourcesPath/EM_Settings.json; called by RuntimeManager.Init.</summary>
         internal static void Initialize()
         {
             lstProducts.Clear();

@@ -25,10 +25,5 @@ namespace UnityEngine.Purchasing.Security
         public string purchaseToken { get; set; }
     }
 
-    public enum GooglePurchaseState
-    {
-        Purchased,
-        Cancelled,
-        Refunded
-    }
+    public enum GooglePurchaseState { }
 }

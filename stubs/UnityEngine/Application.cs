@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         static string strDataPath;
 
-        // Default: a folder "data" under the current directory, created on first use.
         public static string persistentDataPath
         {
             get
@@ -20,7 +19,6 @@ namespace UnityEngine
 
         public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        // Set by Host.SetFocus along with the focus and pause messages.
         public static bool isFocused { get; internal set; } = true;
 
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.Android;

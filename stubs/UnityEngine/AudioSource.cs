@@ -48,7 +48,5 @@ namespace UnityEngine
             if (isPlaying)
                 Host.Log("AUDIO " + gameObject.name + ": play " + clip.name + (loop ? " (loop)" : ""));
         }
-
-        public void Stop() { isPlaying = false; }
     }
 }

@@ -7,11 +7,8 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Host.Log(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Host.Log("WARNING: " + Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Host.Log("ERROR: " + Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
 
         // Unity prints "Null" for a null message.
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }

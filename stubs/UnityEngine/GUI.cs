@@ -5,10 +5,8 @@ namespace UnityEngine
 {
     public static class GUI
     {
-        // Texts drawn in the current frame's OnGUI pass.
         public static readonly List<string> Labels = new List<string>();
 
-        public static void Label(Rect position, string strText) { Labels.Add(strText); }
         public static void Label(Rect position, string strText, GUIStyle style) { Labels.Add(strText); }
 
         // Called by the frame step right before OnGUI, so Labels holds only this frame's labels.
@@ -27,5 +25,5 @@ namespace UnityEngine
         public Color textColor;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 }

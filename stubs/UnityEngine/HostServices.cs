@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public static partial class Host
     {
-        // Every line the game shows on the console, in order.
         public static readonly List<string> LogLines = new List<string>();
         public static event Action<string> Logged;
 
@@ -33,7 +32,6 @@ namespace UnityEngine
             Screen.height = iHeight;
         }
 
-        // The folder is created if missing; PlayerPrefs are read again from it.
         public static void SetDataPath(string strPath)
         {
             Application.SetDataPath(strPath);

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static int touchCount { get { return arrTouches.Length; } }
         public static Touch GetTouch(int iIndex) { return arrTouches[iIndex]; }
-        public static Touch[] touches { get { return (Touch[])arrTouches.Clone(); } }
 
         internal static void SetTouches(Touch[] touches) { arrTouches = touches == null ? new Touch[0] : (Touch[])touches.Clone(); }
 

@@ -21,7 +21,6 @@ namespace UnityEngine
                 floats[pair.Key] = pair.Value;
         }
 
-        public void SetFloat(string strName, float fValue) { floats[Shader.PropertyToID(strName)] = fValue; }
         public void SetFloat(int iNameId, float fValue) { floats[iNameId] = fValue; }
         public float GetFloat(string strName) { return GetFloat(Shader.PropertyToID(strName)); }
 

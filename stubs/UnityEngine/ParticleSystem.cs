@@ -16,8 +16,6 @@ namespace UnityEngine
                 Host.Log("PARTICLES " + gameObject.name + ": play");
         }
 
-        public void Stop() { isPlaying = false; }
-
         public TriggerModule trigger { get { return new TriggerModule(this); } }
 
         // A view onto the system, like Unity's module structs: changes go to the system itself.
@@ -26,8 +24,6 @@ namespace UnityEngine
             readonly ParticleSystem system;
 
             internal TriggerModule(ParticleSystem system) { this.system = system; }
-
-            public int colliderCount { get { return system.triggerColliders.Count; } }
 
             public void SetCollider(int iIndex, Component collider)
             {

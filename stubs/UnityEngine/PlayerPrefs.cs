@@ -31,34 +31,12 @@ namespace UnityEngine
             return Entries.TryGetValue(strKey, out entry) && entry.cType == 'i' ? int.Parse(entry.strValue, CultureInfo.InvariantCulture) : iDefault;
         }
 
-        public static float GetFloat(string strKey, float fDefault = 0f)
-        {
-            Entry entry;
-            return Entries.TryGetValue(strKey, out entry) && entry.cType == 'f' ? float.Parse(entry.strValue, CultureInfo.InvariantCulture) : fDefault;
-        }
-
-        public static string GetString(string strKey, string strDefault = "")
-        {
-            Entry entry;
-            return Entries.TryGetValue(strKey, out entry) && entry.cType == 's' ? entry.strValue : strDefault;
-        }
-
         public static void SetInt(string strKey, int iValue) { Set(strKey, 'i', iValue.ToString(CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string strKey, float fValue) { Set(strKey, 'f', fValue.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string strKey, string strValue) { Set(strKey, 's', strValue ?? ""); }
-
-        public static bool HasKey(string strKey) { return Entries.ContainsKey(strKey); }
 
         public static void DeleteKey(string strKey)
         {
             if (Entries.Remove(strKey))
                 Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Entries.Clear();
-            Save();
         }
 
         static void Set(string strKey, char cType, string strValue)

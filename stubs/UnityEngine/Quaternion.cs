@@ -77,8 +77,6 @@ namespace UnityEngine
             }
         }
 
-        public static Quaternion Normalize(Quaternion q) { return q.normalized; }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static Quaternion Inverse(Quaternion q)
@@ -89,13 +87,6 @@ namespace UnityEngine
             return new Quaternion(-q.x / fSqr, -q.y / fSqr, -q.z / fSqr, q.w / fSqr);
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float fDot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return fDot > 1f - kEpsilon ? 0f : (float)Math.Acos(fDot) * 2f * Mathf.Rad2Deg;
-        }
-
-        // The rotation whose forward (z) is the given direction and whose up leans toward upwards.
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 vect3Fwd = forward.normalized;
@@ -135,25 +126,6 @@ namespace UnityEngine
             }
             s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
             return new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float fDot = Dot(a, b);
-            if (fDot < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                fDot = -fDot;
-            }
-            float fA = 1f - t, fB = t;
-            if (fDot < 0.9995f)
-            {
-                double dTheta = Math.Acos(fDot), dSin = Math.Sin(dTheta);
-                fA = (float)(Math.Sin((1f - t) * dTheta) / dSin);
-                fB = (float)(Math.Sin(t * dTheta) / dSin);
-            }
-            return new Quaternion(fA * a.x + fB * b.x, fA * a.y + fB * b.y, fA * a.z + fB * b.z, fA * a.w + fB * b.w).normalized;
         }
 
         // a * b applies b first, then a.

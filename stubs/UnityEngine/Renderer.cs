@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         // Prefab key for the material: "m_Material".
         [SerializeField] Material m_Material;
         bool bOwnsInstance;

@@ -7,8 +7,7 @@ namespace UnityEngine
         public Vector3 angularVelocity;
         public float maxAngularVelocity = 7f;
 
-        // Torque in the body's own axes. Mass and inertia are taken as 1, so Force acts like
-        // Acceleration and Impulse like VelocityChange.
+        // Torque in the body's own axes. Mass and inertia are taken as 1, so Force acts like Acceleration.
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
             Vector3 vect3World = transform.rotation * torque;

@@ -18,14 +18,6 @@ namespace UnityEngine.AI
         // This frame's motion per second; zero when stopped, arrived or off.
         public Vector3 velocity { get { return isOnNavMesh ? vect3Velocity : Vector3.zero; } }
 
-        public Vector3 destination
-        {
-            get { return hasPath ? vect3Destination : transform.position; }
-            set { SetDestination(value); }
-        }
-
-        public float remainingDistance { get { return hasPath ? Vector3.Distance(transform.position, vect3Destination) : 0f; } }
-
         public bool SetDestination(Vector3 target)
         {
             if (!isOnNavMesh)
@@ -44,7 +36,6 @@ namespace UnityEngine.AI
             vect3Velocity = Vector3.zero;
         }
 
-        // Moves without overshooting and faces the way it walks; with time stopped it keeps still.
         void IHostStepped.HostStep(float fDeltaTime)
         {
             if (fDeltaTime <= 0f)

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Component and Behaviour: a part of a GameObject, reaching its siblings through it.
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -21,15 +19,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
-
-        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component

@@ -12,8 +12,6 @@ namespace UnityEngine
         // Prefabs loaded from Resources live outside the scene: never active in hierarchy, no lifecycle calls.
         internal bool m_bPrefab;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false, false) { Host.AddRoot(this); }
 
         public GameObject(string name, params Type[] components)
@@ -127,9 +125,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) { Host.SendMessage(this, methodName, null, false); }
-
-        public void SendMessage(string methodName, object value) { Host.SendMessage(this, methodName, value, true); }
+        public void SendMessage(string methodName) { Host.SendMessage(this, methodName); }
 
         // ---- Finding ----
 
@@ -163,12 +159,6 @@ namespace UnityEngine
                 if (candidate.tag == tag && candidate.activeInHierarchy)
                     found.Add(candidate);
             return found.ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            GameObject[] found = FindGameObjectsWithTag(tag);
-            return found.Length > 0 ? found[0] : null;
         }
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
         // The scene: root objects in order (prefabs are never here).
         static readonly List<GameObject> s_roots = new List<GameObject>();
 
-        /// <summary>One frame: Start, Update, invokes, coroutines, engine steps, LateUpdate, OnGUI, destroys.</summary>
         public static void Step()
         {
             Time.Advance(FrameTime);
@@ -55,7 +54,6 @@ namespace UnityEngine
                 SendIfLive(behaviour, "OnApplicationPause", !bFocus);
         }
 
-        /// <summary>Destroys the whole scene at once and forgets pending work, loaded assets and time.</summary>
         public static void Clear()
         {
             foreach (GameObject root in s_roots.ToArray())

@@ -93,7 +93,7 @@ namespace UnityEngine
             Debug.LogError(e.GetType().Name + " in " + target.GetType().Name + "." + strMethod + ": " + e.Message + " (" + strWhere + ")");
         }
 
-        internal static void SendMessage(GameObject go, string strName, object value, bool bHasArg)
+        internal static void SendMessage(GameObject go, string strName)
         {
             // Unity sends nothing to inactive objects.
             if (!go.activeInHierarchy)
@@ -101,14 +101,13 @@ namespace UnityEngine
             bool bReceived = false;
             foreach (Component component in go.m_components.ToArray())
                 if (component is MonoBehaviour behaviour && !behaviour.m_bDestroyed)
-                    bReceived |= Send(behaviour, strName, bHasArg ? new object[] { value } : new object[0]);
+                    bReceived |= Send(behaviour, strName);
             if (!bReceived)
                 Debug.LogError("SendMessage " + strName + " has no receiver on " + go.name + "!");
         }
 
         // ---- Activation ----
 
-        /// <summary>Awake once, then OnEnable if enabled, for a script whose object is active in the hierarchy.</summary>
         internal static void Wake(MonoBehaviour behaviour)
         {
             GameObject go = behaviour.m_gameObject;
@@ -150,7 +149,7 @@ namespace UnityEngine
                     else
                     {
                         // Deactivating the object (not just disabling the script) ends its coroutines.
-                        StopCoroutines(behaviour, null, null);
+                        StopCoroutines(behaviour, null);
                         Disable(behaviour);
                     }
                 }
@@ -212,7 +211,7 @@ namespace UnityEngine
             {
                 if (component is MonoBehaviour behaviour)
                 {
-                    StopCoroutines(behaviour, null, null);
+                    StopCoroutines(behaviour, null);
                     Disable(behaviour);
                 }
             }
@@ -300,11 +299,10 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Coroutine only, IEnumerator onlyRoutine)
+        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator onlyRoutine)
         {
             foreach (Coroutine coroutine in s_coroutines.ToArray())
-                if (ReferenceEquals(coroutine.m_owner, owner) && (only == null || coroutine == only)
-                    && (onlyRoutine == null || ReferenceEquals(coroutine.m_routine, onlyRoutine)))
+                if (ReferenceEquals(coroutine.m_owner, owner) && (onlyRoutine == null || ReferenceEquals(coroutine.m_routine, onlyRoutine)))
                     Finish(coroutine);
         }
 
@@ -314,7 +312,6 @@ namespace UnityEngine
             s_coroutines.Remove(coroutine);
         }
 
-        // Runs the coroutine up to its next yield and records what it waits for.
         static void Advance(Coroutine coroutine)
         {
             while (!coroutine.m_bDone)

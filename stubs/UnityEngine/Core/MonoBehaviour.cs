@@ -30,11 +30,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 
         // Matches by instance: passing a freshly made enumerator stops nothing, as in Unity.
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, null, routine); }
+        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, routine); }
 
-        public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, routine, null); }
-
-        public void StopAllCoroutines() { Host.StopCoroutines(this, null, null); }
+        public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
     }
 
     public class YieldInstruction { }

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Object: names, "destroyed means null", Instantiate and deferred Destroy.
-using System;
-
 namespace UnityEngine
 {
     public class Object
@@ -18,8 +16,6 @@ namespace UnityEngine
         public virtual string name { get { return m_strName; } set { m_strName = value; } }
 
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() { return m_iId; }
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -56,8 +52,6 @@ namespace UnityEngine
         {
             return Cloner.Instantiate(original, parent, true, position, rotation);
         }
-
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 

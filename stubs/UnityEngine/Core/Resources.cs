@@ -25,8 +25,6 @@ namespace UnityEngine
             public readonly List<(Component, JsonElement)> components = new List<(Component, JsonElement)>();
         }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         /// <summary>The asset or prefab at path, or null; art the project lacks comes back as a blank placeholder.</summary>
@@ -204,7 +202,6 @@ namespace UnityEngine
             return go;
         }
 
-        // Sets a field (on the type or its bases, private too) or else a settable property.
         static void SetMember(object target, JsonProperty property, Context context)
         {
             string strWhere = target.GetType().Name + "." + property.Name;

@@ -35,24 +35,11 @@ namespace UnityEngine
             set { m_localRotation = m_parent is null ? Valid(value) : Quaternion.Inverse(m_parent.rotation) * Valid(value); }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         // ---- Hierarchy ----
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-
-        public Transform root
-        {
-            get
-            {
-                Transform top = this;
-                while (top.m_parent is not null)
-                    top = top.m_parent;
-                return top;
-            }
-        }
 
         public int childCount { get { return m_children.Count; } }
 
@@ -144,8 +131,6 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) { m_localRotation = m_localRotation * Quaternion.Euler(eulers); }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
 
         public void LookAt(Vector3 worldPosition)
         {
