@@ -54,12 +54,9 @@ public static class Program
         Appodeal.SetReward("DoubleCoins", 2, "DoubleCoins");
         Appodeal.SetReward("RerollReward", 1, "RerollReward");
         GameServices.SignInAnswer = bSignIn;
-        string strSave = System.IO.Path.Combine(Application.persistentDataPath, "ZombiePanicSaveData.txt");
-        // A wiped save is an empty file, which the game takes as a first run too.
-        bool bSaveFound = System.IO.File.Exists(strSave) && System.IO.File.ReadAllText(strSave, Encoding.Unicode).Length > 0;
         Scene.Build();
         Host.Run(1f);
-        Console.WriteLine("HOST: save " + strSave + (bSaveFound ? " read" : " not found or empty: first-run defaults written")
+        Console.WriteLine("HOST: save " + (GameSceneManager.instance.bFirstRun ? "without select entries: first-run defaults written" : "read")
             + "; player " + (Scene.Humans.transform.childCount > 0 ? Scene.PathOf(Scene.Humans.transform.GetChild(0).gameObject) : "missing"));
     }
 }
@@ -133,14 +130,20 @@ public static class Commands
         return true;
     }
 
+    // They grant what only a completed purchase grants (the purchase-completed handler calls them): no button may.
+    static readonly string[] arstrPaidOnly = { "InAppPurchase.MockRemoveAdsPurchase", "InAppPurchase.RemoveAdsPurchase",
+        "InAppPurchase.UnlimitedPowerUpsPurchase" };
+
     /// <summary>The component (by type name) on the object, on an ancestor, else anywhere in the scene, as a
-    /// button's OnClick may target any object; "GameObject" is the object itself. The method may be private;
-    /// a Toggle on the object follows a bool ARG (or flips when none is given).</summary>
+    /// button's OnClick may target any object; "GameObject" is the object itself. The method must be public, as
+    /// a button's; a Toggle on the object follows a bool ARG (or flips when none is given).</summary>
     static void Click(GameObject go, string strTarget, string strArg)
     {
         int iDot = strTarget.LastIndexOf('.');
         if (iDot <= 0)
             throw new ArgumentException("expected Component.Method, got '" + strTarget + "'");
+        if (arstrPaidOnly.Contains(strTarget))
+            throw new ArgumentException(strTarget + " grants a paid purchase: buy it in the shop");
         string strType = strTarget.Substring(0, iDot), strMethod = strTarget.Substring(iDot + 1);
         object target = strType == "GameObject" ? go : null;
         for (Transform t = go.transform; target == null && t != null; t = t.parent)
@@ -153,14 +156,14 @@ public static class Commands
 
         List<MethodInfo> methods = new List<MethodInfo>();
         for (Type type = target.GetType(); type != null; type = type.BaseType)
-            methods.AddRange(type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic
-                | BindingFlags.DeclaredOnly).Where(m => m.Name == strMethod));
+            methods.AddRange(type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .Where(m => m.Name == strMethod));
         Toggle toggle = go.GetComponent<Toggle>();
         bool BoolFirst(MethodInfo m) => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(bool);
         int Required(MethodInfo m) => m.GetParameters().Count(p => !p.HasDefaultValue);
         MethodInfo method = methods.FirstOrDefault(m => Required(m) == (strArg != null || (toggle != null && BoolFirst(m)) ? 1 : 0))
             ?? methods.FirstOrDefault(m => m.GetParameters().Length >= (strArg != null ? 1 : 0) && Required(m) <= 1)
-            ?? throw new ArgumentException("no method " + strTarget + (strArg != null ? " taking an argument" : " without arguments"));
+            ?? throw new ArgumentException("no public method " + strTarget + (strArg != null ? " taking an argument" : " without arguments"));
 
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = parameters.Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray();
@@ -255,7 +258,8 @@ public static class Commands
     }
 
     /// <summary>The active objects under PATH (all roots by default), indented by depth, with their texts,
-    /// toggles, animator state and (for instantiated objects) position; then the last frame's GUI labels.</summary>
+    /// toggles, animator state, material values, particle trigger colliders and (for instantiated objects)
+    /// position; then the last frame's GUI labels.</summary>
     static void Show(string strPath)
     {
         StringBuilder sb = new StringBuilder();
@@ -298,6 +302,12 @@ public static class Commands
             if (state.Count > 0)
                 sb.Append(" (").Append(string.Join(", ", state)).Append(')');
         }
+        Material material = go.GetComponent<Renderer>()?.sharedMaterial;
+        if (material != null && material.FloatValues().Any())
+            sb.Append(" {").Append(string.Join(", ", material.FloatValues())).Append('}');
+        ParticleSystem particles = go.GetComponent<ParticleSystem>();
+        for (int i = 0; particles != null && particles.trigger.GetCollider(i) != null; i++)
+            sb.Append(" [trigger: ").Append(Scene.PathOf(particles.trigger.GetCollider(i).gameObject)).Append(']');
         sb.AppendLine();
         for (int i = 0; i < go.transform.childCount; i++)
             Show(go.transform.GetChild(i).gameObject, iDepth + 1, sb);

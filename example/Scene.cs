@@ -76,6 +76,10 @@ public static class Scene
             ("spawnableFish", new[] { "Fish/Fish_Goldfish", "Fish/Fish_Koi" }),
             ("spawnableWeapons", new[] { "Weapons/Pickup_Pistol", "Weapons/Pickup_Shotgun" }));
         GameObject playerTarget = Make("PlayerMovementTarget", Root);
+        // Rain over the level: Rain_KillParticles hands its particles' trigger the floor kill box.
+        GameObject rain = Make("Rain", Root);
+        Add<ParticleSystem>(rain);
+        Add<Rain_KillParticles>(rain);
 
         // Characters/Humans is where CharacterSelect finds the player's parent; the stages hold the carousels.
         GameObject characters = Make("Characters", Root);
@@ -127,7 +131,6 @@ public static class Scene
         // Home-screen select buttons and the three carousels' controls.
         GameObject charSelectUI = Make("CharacterSelect", ui);
         GameObject charSelectButton = Label("CharSelectButton", charSelectUI, "CHARACTERS", true, true);
-        Label("SkinSelectButton", charSelectUI, "SKINS");
         GameObject envSelectButton = Label("EnvSelectButton", charSelectUI, "MAPS", true, true);
         GameObject charCarousel = Make("CharacterCarousel", charSelectUI);
         GameObject skinCarousel = Make("SkinCarousel", charSelectUI);
@@ -137,7 +140,10 @@ public static class Scene
             Label("Name", carousel, "");
             Label("SelectButton", carousel, "SELECT", false);
             if (carousel == charCarousel) Label("LockedSelectButton", carousel, "LOCKED", false);
-            Label("CancelButton", carousel, "CANCEL", false);
+            GameObject cancelButton = Label("CancelButton", carousel, "CANCEL", false);
+            // The scripts show and hide only a carousel's buttons, so SKINS sits with the character carousel's:
+            // the skin carousel is reached from it and left back into it, which puts a player back.
+            if (carousel == charCarousel) Label("SkinSelectButton", cancelButton, "SKINS");
             Tog("RandomToggle", carousel);
             Make("PreventEscape", carousel, false);
         }
@@ -336,7 +342,7 @@ public static class Scene
         Label("YesButton", mainPanel, "YES");
         Label("NoButton", mainPanel, "NO");
         Label("PrivacyPolicyButton", mainPanel, "PRIVACY POLICY");
-        Add<Classy_GDPR>(gdpr, ("strGameName", "ZOMBIE PANIC"), ("PrepPanel", prepPanel), ("mainPanel", mainPanel),
+        Add<Classy_GDPR>(gdpr, ("strGameName", "THIS GAME"), ("PrepPanel", prepPanel), ("mainPanel", mainPanel),
             ("yesPanel", Label("Yes", dialog, "THANK YOU", false)), ("noPanel", Label("No", dialog, "YOU WILL SEE LESS RELEVANT ADS", false)),
             ("LoadingAppodeal", Label("LoadingAppodeal", gdpr, "LOADING...", false)), ("mainText", mainText));
         Add<GDPRExitButton>(dialog, ("gameobjExitButton", Label("ExitButton", dialog, "BACK", false)));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,6 +23,11 @@ public class GameSceneManager : MonoBehaviour
 
     internal event Action AfterResetLevel;
 
+    /// <summary>
+    /// Set by Start when the save held no select entries and the Default content was unlocked.
+    /// </summary>
+    internal bool bFirstRun;
+
     [SerializeField]
     private Animator animScreenFlash;
 
@@ -41,9 +45,12 @@ public class GameSceneManager : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        bool bFirstRun = !SaveFileHoldsData();
-
         SaveManager.instance.ReadAll();
+
+        // Decided from what was read, not from the file's size: an unreadable file, or a wipe
+        // followed by another script's write, holds no select entries either.
+        bFirstRun = !HasEntry(CharacterSelect.instance) && !HasEntry(CharacterSkinSelect.instance) && !HasEntry(EnvironmentSelect.instance);
+
         SaveManager.LoadAll();
 
         // Nothing is unlocked by the loads alone, so a new (or wiped) save unlocks the Default
@@ -59,13 +66,10 @@ public class GameSceneManager : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// A wiped save is an empty file, which counts as no save at all.
-    /// </summary>
-    private bool SaveFileHoldsData()
+    private bool HasEntry(Persistent persistent)
     {
-        string strSavePath = Path.Combine(Application.persistentDataPath, "ZombiePanicSaveData.txt");
-        return File.Exists(strSavePath) && File.ReadAllText(strSavePath, System.Text.Encoding.Unicode).Length > 0;
+        string strEntry = null;
+        return SaveManager.instance.saveData.Load(persistent.strUniqueIdentifier, ref strEntry);
     }
 
     /// <summary>

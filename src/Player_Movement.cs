@@ -137,6 +137,11 @@ public class Player_Movement : MonoBehaviour
         {
             UIManager.instance.TryActivatePlayerDeathReviveScreen("FireWall");
         }
+        else if (!bIsCharSelectOption && other.tag == "Explosion")
+        {
+            // An explosive zombie's blast; the zombie itself has no player-contact branch.
+            UIManager.instance.TryActivatePlayerDeathReviveScreen("Zombie_Explosion");
+        }
     }
 
     private void SetRunning(bool bRunning)

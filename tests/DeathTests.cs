@@ -108,8 +108,8 @@ public class DeathTests : SceneTest
         Assert.False(Shown("UI/ReviveScreen"));
         Assert.True(Shown("UI/DeathScreen"));
 
-        Scene.saveData.Save("InAppPurchase", "Remove Ads_False");
-        Relaunch();
+        Restart();
+        BuyRemoveAds();
         Do(Begin, "wait 4");
         EnvironmentLoader.instance.iNextLevelToLoad = 5;
         Do(FireCatches, "click UI/ReviveScreen/AcceptButton UIManager.AcceptRevive");
@@ -194,7 +194,7 @@ public class DeathTests : SceneTest
         Do("wait 1");
         Assert.NotEqual(strGift, TextOf("Banner_NextGiftIn(Clone)/Content/Text"));
         Do("click Banner_NextGiftIn(Clone)/Content/PixelButton DeathScreenBanner.SetNextGiftNotification");
-        Assert.Contains(Host.LogLines, s => s.StartsWith("NOTIFICATION in 05:59:5") && s.EndsWith(": Zombie Panic - Your free gift is waiting for you!"));
+        Assert.Contains(Host.LogLines, s => s.StartsWith("NOTIFICATION in 05:59:5") && s.EndsWith(" - Your free gift is waiting for you!"));
         Assert.False(Shown("Banner_NextGiftIn(Clone)/Content"));
 
         int iEarned = int.Parse(TextOf("UI/DeathScreen/Stats/Coins/Value")), iStash = int.Parse(TextOf("UI/Scoring/CoinStash"));

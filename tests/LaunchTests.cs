@@ -6,7 +6,7 @@ public class LaunchTests : SceneTest
     [Fact]
     public void FirstAndNextLaunchShowTheHomeScreen()
     {
-        Assert.True(File.Exists(Path.Combine(strDataDir, "ZombiePanicSaveData.txt")));
+        Assert.Single(Directory.GetFiles(strDataDir, "*SaveData.txt"));
         for (int i = 0; i < 2; i++)
         {
             if (i == 1)

@@ -92,6 +92,11 @@ public class RunTests : SceneTest
         Assert.Contains("ANIM Zombie: trigger trigThrowEnemy", Log);
         Assert.True(Distance(thrower, player) > 35f);
         Assert.InRange(Distance(throwable, player), 0f, 8f);
+
+        // The blast still burning catches the player.
+        Do("touch Humans/[0]/Player Detonation(Clone)", "wait 1.5");
+        Assert.Contains("ANIM Player: trigger trigDeath", Log);
+        Assert.Equal("CAUGHT BY EXPLOSIVE ZOMBIE", TextOf("Banner_KilledBy(Clone)/Content/Text"));
         NoErrors();
     }
 

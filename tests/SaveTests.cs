@@ -9,9 +9,10 @@ using Xunit;
 
 public class SaveTests : SceneTest
 {
-    string SavePath => Path.Combine(strDataDir, "ZombiePanicSaveData.txt");
+    string SavePath => Directory.GetFiles(strDataDir, "*SaveData.txt")[0];
 
-    string CloudPath => Path.Combine(strDataDir, "cloud", "ZombiePanicSaveData");
+    // The saved game GameServicesHandler opens bears the save file's name without its extension.
+    string CloudPath => Path.Combine(strDataDir, "cloud", Path.GetFileNameWithoutExtension(SavePath));
 
     static bool IsOn(string strPath) => Find(strPath).GetComponent<Toggle>().isOn;
 
@@ -35,13 +36,14 @@ public class SaveTests : SceneTest
     {
         string strDevice2 = Path.Combine(strDataDir, "device2");
         Directory.CreateDirectory(strDevice2);
-        File.Copy(SavePath, Path.Combine(strDevice2, "ZombiePanicSaveData.txt"), true);
+        string strSave2 = Path.Combine(strDevice2, Path.GetFileName(SavePath));
+        File.Copy(SavePath, strSave2, true);
         Host.SetDataPath(strDevice2);
         SaveData saveData = ReadSaveFile();
         saveData.Save("GameServicesHandler", strPlayTime);
         saveData.Save("CoinSaver", iCoins);
         saveData.WriteValues();
-        string strText = File.ReadAllText(Path.Combine(strDevice2, "ZombiePanicSaveData.txt"), Encoding.Unicode);
+        string strText = File.ReadAllText(strSave2, Encoding.Unicode);
         Host.SetDataPath(strDataDir);
         Directory.CreateDirectory(Path.GetDirectoryName(CloudPath));
         File.WriteAllBytes(CloudPath, Encoding.Unicode.GetBytes(strText));
@@ -72,14 +74,16 @@ public class SaveTests : SceneTest
             "click GDPR/Dialog/Main/YesButton Classy_GDPR.onYesClick", "click GDPR/Dialog/CloseButton Classy_GDPR.onCloseClick", "wait 2",
             "click UI/DeathScreen/RestartButton GameOverseer.RestartLevel", "click UI/DeathScreen/RestartButton UIManager.EndGame", "wait 1",
             UnlockAll, OpenChars, "wait 1", "drag 1200 1100",
-            "click UI/CharacterSelect/CharacterCarousel/SelectButton CharacterSelect.SelectCharacterOption", "wait 1",
-            "click UI/CharacterSelect/SkinSelectButton CharacterSkinSelect.DisplayCharacterSkinOptions",
+            "click CharacterCarousel/CancelButton/SkinSelectButton CharacterSkinSelect.DisplayCharacterSkinOptions",
+            "click CharacterCarousel/CancelButton/SkinSelectButton CharacterSelect.ClearDisplayedOptions",
             "click UI/CharacterSelect/SkinCarousel/RandomToggle CharacterSkinSelect.ToggleRandomiseSkin true",
-            "click UI/CharacterSelect/SkinCarousel/SelectButton CharacterSkinSelect.SelectCharacterSkinOption", "wait 1",
+            "click UI/CharacterSelect/SkinCarousel/SelectButton CharacterSkinSelect.SelectCharacterSkinOption",
+            "click UI/CharacterSelect/SkinCarousel CharacterSelect.DisplayCharacterOptions false", "wait 1",
+            "click UI/CharacterSelect/CharacterCarousel/SelectButton CharacterSelect.SelectCharacterOption", "wait 1",
             "click UI/CharacterSelect/EnvSelectButton EnvironmentSelect.DisplayEnvironmentOptions",
             "click UI/CharacterSelect/EnvironmentCarousel/RandomToggle EnvironmentSelect.ToggleRandomiseEnvironment true",
-            "click UI/CharacterSelect/EnvironmentCarousel/SelectButton EnvironmentSelect.SelectEnvironmentOption", "wait 1",
-            "click Managers/InAppPurchase InAppPurchase.MockRemoveAdsPurchase");
+            "click UI/CharacterSelect/EnvironmentCarousel/SelectButton EnvironmentSelect.SelectEnvironmentOption", "wait 1");
+        BuyRemoveAds();
         string strStash = TextOf(CoinStash), strHighScore = TextOf("UI/Scoring/MainMenuScore/HighScore");
         Assert.Equal("Granny(Clone)", Player);
         Assert.NotEqual("0", strStash);
@@ -103,7 +107,7 @@ public class SaveTests : SceneTest
     }
 
     [Fact]
-    public void DelayedWipeAndRewrittenDefaultsMakeTheNextLaunchAFirstRun()
+    public void DelayedWipeRewrittenDefaultsAndAnUnreadableSaveMakeTheNextLaunchAFirstRun()
     {
         Do(UnlockAll, OpenChars, "wait 1", "drag 1200 1100",
             "click UI/CharacterSelect/CharacterCarousel/SelectButton CharacterSelect.SelectCharacterOption",
@@ -114,6 +118,18 @@ public class SaveTests : SceneTest
         Launch();
         Assert.Equal("Runner(Clone)", Player);
         Assert.False(IsOn("UI/Settings/Panel/Purchases/UnlockAllToggle"));
+        Assert.StartsWith("0_000_1", Entry(ReadSaveFile(), "CharacterSelect"));
+
+        // A wipe followed by another script's write, and a save that cannot be read, hold no select entries either.
+        Do("click GameManager SaveManager.DelayedWipeData 0", "wait 0.1",
+            "click UI/Home/PowerUpsButton UIManager.ShowPowerUpMenu", "click UI/PowerUps/BackButton UIManager.HidePowerUpMenu");
+        Assert.Null(Entry(ReadSaveFile(), "CharacterSelect"));
+        Assert.NotNull(Entry(ReadSaveFile(), "PowerUp_Manager"));
+        Launch();
+        Assert.StartsWith("0_000_1", Entry(ReadSaveFile(), "CharacterSelect"));
+        File.WriteAllText(SavePath, "not base64!", Encoding.Unicode);
+        Launch();
+        Assert.Contains("SAVE :: unreadable save file, starting empty", Log);
         Assert.StartsWith("0_000_1", Entry(ReadSaveFile(), "CharacterSelect"));
 
         Do(UnlockAll, OpenChars, "wait 1", "drag 1200 1100",
@@ -145,17 +161,19 @@ public class SaveTests : SceneTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal("Runner", TextOf("UI/CharacterSelect/CharacterCarousel/Name"));
 
-        Launch();
+        // The next launch signs in by itself and compares at once, with no sign-in message.
+        PutCloudCopy("00:10:00", 5);
+        Launch(true);
         Assert.Equal("777", TextOf(CoinStash));
         Assert.True(GameServicesHandler.instance.timespanPreviousPlayedTime >= TimeSpan.FromHours(1));
-        PutCloudCopy("00:10:00", 5);
-        SignIn();
+        Assert.False(Find(SignInButton).activeSelf);
+        Assert.False(Shown("UI/Notifications/SignInSuccess"));
         Assert.True(Shown("UI/Notifications/CloudLessPlayTime"));
         Do("click UI/Notifications/CloudLessPlayTime GameServicesHandler.IgnoreCloudSave");
         Assert.Equal(File.ReadAllText(SavePath, Encoding.Unicode), Encoding.Unicode.GetString(File.ReadAllBytes(CloudPath)));
         Assert.True(TimeSpan.Parse(File.ReadAllText(CloudPath + ".meta")) >= TimeSpan.FromHours(1));
         Assert.Equal("777", TextOf(CoinStash));
-        Do("click UI/Settings/Panel/SignOutButton GameServicesHandler.AndroidSignOut");
+        Do("click UI/Settings/Panel GameObject.SetActive true", "click UI/Settings/Panel/SignOutButton GameServicesHandler.AndroidSignOut");
         Assert.True(Shown(SignInButton));
         NoErrors();
     }

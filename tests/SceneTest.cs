@@ -57,6 +57,15 @@ public abstract class SceneTest : IDisposable
             Commands.Execute(strLine);
     }
 
+    /// <summary>Remove Ads bought in the shop: the test pays (the stand-in's test-only call) and the game's own
+    /// purchase-completed handler grants it.</summary>
+    protected static void BuyRemoveAds()
+    {
+        EasyMobile.InAppPurchasing.CompletePurchaseForTest("Remove Ads");
+        Do("click UI/Home/ShopButton UIManager.GoToShopScreen", "wait 1", "click UI/Shop/ItemArea/ScrollView/Items/[0] ItemShop_Item.InitiatePurchase",
+            "click UI/Notifications/PurchaseSuccess GameObject.SetActive false", "click UI/Shop/BackButton UIManager.LeaveShopScreen");
+    }
+
     protected static string Log => string.Join("\n", Host.LogLines);
 
     protected static GameObject Find(string strPath) => Scene.Find(strPath) ?? throw new ArgumentException("no object at " + strPath);

@@ -21,9 +21,11 @@ public class SelectTests : SceneTest
 
     static bool IsOn(string strPath) => Find(strPath).GetComponent<Toggle>().isOn;
 
-    // The skin carousel opens from the character carousel, and goes back to it showing the chosen skin.
-    static void OpenSkins() => Do(OpenChars, "wait 1", "click " + SkinUI + " CharacterSelect.ClearDisplayedOptions",
-        "click " + SkinUI + " CharacterSkinSelect.DisplayCharacterSkinOptions", "wait 1");
+    // The skin carousel opens from the character carousel's SKINS button, and goes back to it showing the chosen skin.
+    const string SkinsButton = CharUI + "/CancelButton/SkinSelectButton";
+
+    static void OpenSkins() => Do(OpenChars, "wait 1", "click " + SkinsButton + " CharacterSkinSelect.DisplayCharacterSkinOptions",
+        "click " + SkinsButton + " CharacterSelect.ClearDisplayedOptions", "wait 1");
 
     static void BackToChars(string strButtonAndMethod) => Do("click " + SkinUI + "/" + strButtonAndMethod,
         "click " + SkinUI + " CharacterSelect.DisplayCharacterOptions false", "wait 1");
@@ -68,6 +70,7 @@ public class SelectTests : SceneTest
     [Fact]
     public void SkinCarouselSwipesSelectsAndRandomisesAmongUnlocked()
     {
+        Assert.False(Shown(SkinsButton));
         OpenSkins();
         Do("drag 1200 1100");
         Assert.Equal("PIRATE", TextOf(SkinUI + "/Name"));
@@ -90,6 +93,8 @@ public class SelectTests : SceneTest
         Do(SelectChar, "wait 0.5");
         Assert.True(Wears("Head/Helmet(Clone)") && Wears("Back/JetPack(Clone)"));
         Assert.False(Shown("Humans/[0]/Player/BaseCosmetics/Head_Cap"));
+        Do("click UI/Home/PlayButton UIManager.BeginGame", "wait 4");
+        Assert.Equal("1", TextOf("UI/Scoring/InGameScore/Wave"));
 
         Launch();
         Assert.True(Wears("Head/Helmet(Clone)"));

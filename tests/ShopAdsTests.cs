@@ -45,6 +45,13 @@ public class ShopAdsTests : SceneTest
         Assert.True(Shown(strItems + "[0]/Price"));
         Assert.False(Shown(strItems + "[0]/Owned"));
 
+        // No click grants what only a paid purchase grants, and a click reaches public methods only.
+        const string IAP = "click Managers/InAppPurchase InAppPurchase.";
+        Do(IAP + "MockRemoveAdsPurchase", IAP + "RemoveAdsPurchase", IAP + "UnlimitedPowerUpsPurchase",
+            "click Managers/GameServicesHandler GameServicesHandler.OnUserLoginSucceeded");
+        Assert.Equal(4, Host.LogLines.RemoveAll(s => s.StartsWith("ERROR: click: ")));
+        Assert.False(UIManager.instance.bRemoveAds || InAppPurchase.instance.bUnlimitedPowerUps);
+
         Do("click UI/Notifications/PurchaseFailed GameObject.SetActive false", "click UI/Shop/RestoreButton InAppPurchase.RestorePurchasesIOS",
             "click UI/Shop/BackButton UIManager.LeaveShopScreen");
         Assert.Contains("IAP: restore purchases, nothing to restore", Log);
@@ -86,8 +93,8 @@ public class ShopAdsTests : SceneTest
         Assert.False(Shown("UI/PowerUps"));
         Assert.True(Shown("UI/Home"));
 
-        Scene.saveData.Save("InAppPurchase", "Remove Ads_False");
-        Scene.saveData.WriteValues();
+        BuyRemoveAds();
+        Assert.Contains("Purchased :: Remove Ads, player should receive it now.", Log);
         Launch();
         Do("click UI/Home/PowerUpsButton UIManager.ShowPowerUpMenu");
         Assert.Equal("UNLIMITED", TextOf("UI/PowerUps/ShieldCount"));

@@ -11,6 +11,17 @@ public class SmallTests : SceneTest
 
     static Animator AnimatorOf(Transform transform) => transform.GetComponent<Animator>();
 
+    // What the host's `show PATH` prints.
+    static string Shows(string strPath)
+    {
+        System.IO.TextWriter previous = Console.Out;
+        System.IO.StringWriter writer = new System.IO.StringWriter();
+        Console.SetOut(writer);
+        try { Do("show " + strPath); }
+        finally { Console.SetOut(previous); }
+        return writer.ToString();
+    }
+
     [Fact]
     public void SettingsRemoveAndRespawnFishAndFollowSignIn()
     {
@@ -136,23 +147,21 @@ public class SmallTests : SceneTest
     [Fact]
     public void RainGetsTheKillBoxAndATimedObjectDeactivatesForReuse()
     {
-        GameObject rain = Scene.Make("Rain", Scene.Root, false);
-        ParticleSystem particles = rain.AddComponent<ParticleSystem>();
-        rain.AddComponent<Rain_KillParticles>();
-        TimedSelfDestruct timed = rain.AddComponent<TimedSelfDestruct>();
-        timed.fTimeRemaining = 1f;
-        rain.SetActive(true);
-        Do("wait 0.1");
-        Assert.Same(Find("FloorKillBox").GetComponent<BoxCollider>(), particles.trigger.GetCollider(0));
+        Assert.Same(Find("FloorKillBox").GetComponent<BoxCollider>(), Find("Rain").GetComponent<ParticleSystem>().trigger.GetCollider(0));
+        Assert.Contains("Rain [trigger: Scene/FloorKillBox]", Shows("Rain"));
+
+        GameObject timed = Scene.Make("Timed", Scene.Root, false);
+        timed.AddComponent<TimedSelfDestruct>().fTimeRemaining = 1f;
+        timed.SetActive(true);
 
         Do("wait 1");
-        Assert.False(rain.activeSelf);
-        rain.SetActive(true);
+        Assert.False(timed.activeSelf);
+        timed.SetActive(true);
         Do("wait 0.5");
-        Assert.True(rain.activeSelf);
+        Assert.True(timed.activeSelf);
         Do("wait 0.6");
-        Assert.False(rain.activeSelf);
-        Assert.True(rain != null);
+        Assert.False(timed.activeSelf);
+        Assert.True(timed != null);
         NoErrors();
     }
 
@@ -164,6 +173,7 @@ public class SmallTests : SceneTest
         Assert.Equal(0.1f, material.GetFloat("_MotionAmount"), 3);
         Do("key UpArrow 2");
         Assert.Equal(0.25f, material.GetFloat("_MotionAmount"));
+        Assert.Contains("Wheel {_MotionAmount=0.25}", Shows("Wheel"));
         Assert.NotEqual(Quaternion.identity, Scene.Wheel.transform.rotation);
         Do("key DownArrow 5");
         Assert.Equal(-0.25f, material.GetFloat("_MotionAmount"));

@@ -97,23 +97,32 @@ namespace EasyMobile
             return null;
         }
 
-        /// <summary>Nobody pays in the stand-in: every purchase fails.</summary>
+        // Set only by a test's own call; never by the host or a setting.
+        static string strPaidByTest;
+
+        /// <summary>Nobody pays in the stand-in: every purchase fails, unless a test paid for this one.</summary>
         public static void Purchase(string strProductName)
         {
             // An unknown name still gets an answer, so the caller's "processing" popup closes.
             IAPProduct product = Find(strProductName) ?? new IAPProduct { Name = strProductName };
+            if (strProductName == strPaidByTest)
+            {
+                strPaidByTest = null;
+                Debug.Log("IAP: purchase of " + strProductName + " completed");
+                PurchaseCompleted?.Invoke(product);
+                return;
+            }
             Debug.Log("IAP: purchase of " + strProductName + " declined (unpaid)");
             PurchaseFailed?.Invoke(product);
         }
 
-        /// <summary>The only way to complete a purchase: a test (or the host) says it was paid.</summary>
+        /// <summary>For a test only, never the host: the next purchase of this product is paid, so it completes
+        /// through the game's own purchase-completed handler.</summary>
         public static void CompletePurchaseForTest(string strProductName)
         {
-            IAPProduct product = Find(strProductName);
-            if (product == null)
+            if (Find(strProductName) == null)
                 throw new ArgumentException("No product named \"" + strProductName + "\" in the catalog");
-            Debug.Log("IAP: purchase of " + strProductName + " completed");
-            PurchaseCompleted?.Invoke(product);
+            strPaidByTest = strProductName;
         }
 
         public static void RestorePurchases()

@@ -24,6 +24,14 @@ namespace UnityEngine
         public void SetFloat(int iNameId, float fValue) { floats[iNameId] = fValue; }
         public float GetFloat(string strName) { return GetFloat(Shader.PropertyToID(strName)); }
 
+        /// <summary>"name=value" for each float set, for the host's show.</summary>
+        internal IEnumerable<string> FloatValues()
+        {
+            foreach (KeyValuePair<int, float> pair in floats)
+                // Adding 0 turns a negative zero into 0 for printing.
+                yield return Shader.PropertyName(pair.Key) + "=" + (pair.Value + 0f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public float GetFloat(int iNameId)
         {
             float fValue;

@@ -39,6 +39,14 @@ namespace UnityEngine
             return iId;
         }
 
+        internal static string PropertyName(int iId)
+        {
+            foreach (KeyValuePair<string, int> pair in propertyIds)
+                if (pair.Value == iId)
+                    return pair.Key;
+            return "#" + iId;
+        }
+
         // Shaders.json is {"shaders": ["Hidden/Post FX/Bloom", ...]} or a bare array; read again
         // if the Resources folder changes.
         static HashSet<string> KnownNames()
