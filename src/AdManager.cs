@@ -465,7 +465,9 @@ public class AdManager : MonoBehaviour, IRewardedVideoAdListener, IInterstitialA
         if (Appodeal.isLoaded(Appodeal.REWARDED_VIDEO) && Appodeal.canShow(Appodeal.REWARDED_VIDEO))
         {
             bWatchingAd = true;
-            MuteGameBGAudio();
+            // Only a shown ad closes and unmutes again.
+            if (bCanShowAds)
+                MuteGameBGAudio();
             StartCoroutine(ClaimReward());
 
             switch (strPlacement)
@@ -735,14 +737,14 @@ public class AdManager : MonoBehaviour, IRewardedVideoAdListener, IInterstitialA
             // breaks this lookup.
             Text textCoinEarnings = UIManager.instance.gameobjDeathScreen.transform.GetChild(2).GetChild(2).GetChild(2).GetComponent<Text>();
 
-            // Counts up 3 per frame from the round's coins to double. For example, 12 shows 15,
-            // 18, 21, 24.
+            // Counts up 3 per frame from the round's coins to double, stopping at double. For
+            // example, 12 shows 15, 18, 21, 24, and 10 shows 13, 16, 19, 20.
             int iCurrentCoinsEarnedInRoundCount = Mathf.FloorToInt(CoinSaver.instance.fCoinsEarnedInRound);
             int iNewCoinTotal = iCurrentCoinsEarnedInRoundCount + iCurrentCoinsEarnedInRoundCount;
             while (iCurrentCoinsEarnedInRoundCount < iNewCoinTotal)
             {
                 iCurrentCoinsEarnedInRoundCount += 3;
-                textCoinEarnings.text = iCurrentCoinsEarnedInRoundCount.ToString();
+                textCoinEarnings.text = Mathf.Min(iCurrentCoinsEarnedInRoundCount, iNewCoinTotal).ToString();
                 yield return null;
             }
         }

@@ -705,11 +705,11 @@ public class CharacterSelect : Persistent
                 {
                     Debug.LogError ("ERROR (Cont.) :: Alternative Character load solution failed");
                 }
-                else
-                {
-                    iSelectedCharacter = 0;
-                    strSelectedCharacter = selectedCharacter.name;
-                }
+            }
+            else
+            {
+                iSelectedCharacter = 0;
+                strSelectedCharacter = selectedCharacter.name;
             }
 
         }

@@ -533,7 +533,8 @@ public class CharacterSkinSelect : Persistent
             {
                 for (int j = 0; j < iIterations; j++)
                 {
-                    DestroyImmediate(customizationParent.GetChild(i).GetChild(j).gameObject);
+                    // Each destroy removes the child at once, so the next one is always child 0.
+                    DestroyImmediate(customizationParent.GetChild(i).GetChild(0).gameObject);
                 }
             }
         }
@@ -838,12 +839,12 @@ public class CharacterSkinSelect : Persistent
                 {
                     Debug.LogError("ERROR (Cont.) :: Alternative Character Customisation load solution failed");
                 }
-                else
-                {
-                    iSelectedSkin = 0;
+            }
+            else
+            {
+                iSelectedSkin = 0;
 
-                    strSelectedSkin = selectedSkin.name;
-                }
+                strSelectedSkin = selectedSkin.name;
             }
         }
 

@@ -140,10 +140,9 @@ public class Enemy_ZombieHeavy : EnemyBehaviour
             {
                 anim.SetTrigger("trigTookDamage");
 
-                // Only plain bullets can enrage it, and every later non-lethal bullet hit below
-                // the threshold multiplies the speed again; with a bonus of 1.5, two such hits
-                // give 2.25 times the base speed.
-                if (fRemainingHealth <= fEnrageThreshold)
+                // Only plain bullets can enrage it, and only once: the enraged model already
+                // showing means the speed bonus was given.
+                if (fRemainingHealth <= fEnrageThreshold && !transform.GetChild(1).gameObject.activeSelf)
                 {
                     // angry
                     transform.GetChild(0).gameObject.SetActive(false);

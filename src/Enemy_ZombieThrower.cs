@@ -52,9 +52,9 @@ public class Enemy_ZombieThrower : EnemyBehaviour
         {
             if (!bAllowThrowing)
             {
-                // Disabling the component stops any later frames, but the rest of this frame still
-                // runs.
+                // Disabling the component stops any later frames; returning stops this one.
                 enabled = false;
+                return;
             }
 
 

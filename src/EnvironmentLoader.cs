@@ -147,8 +147,6 @@ public class EnvironmentLoader : MonoBehaviour
 		for(int i = 0; i < transformFireWallParent.childCount; i++)
 		{
 			FireWall fireWall = transformFireWallParent.GetChild(i).GetChild(0).GetComponent<FireWall>();
-			// Also drops a kindling still pending, which would light the wall after the reset.
-			fireWall.CancelInvoke();
 			fireWall.Reset();
 		}
 	}

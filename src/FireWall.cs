@@ -85,10 +85,12 @@ public class FireWall : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores the starting length of 50 and hides the wall and both exit seals.
+    /// Restores the starting length of 50, hides the wall and both exit seals, and drops a
+    /// kindling still pending, which would light the wall after the reset.
     /// </summary>
     internal void Reset()
     {
+        CancelInvoke("CommenceFireWall");
         bIsIgnited = false;
         bIsExitClosed = false;
 

@@ -229,8 +229,9 @@ public class GameServicesHandler : Persistent
             {
                 // Only one delete-and-reopen attempt is made per session.
                 bAttemptToReopenCloudSave = false;
-                //Try deleting save, then opening new save.
-                GameServices.SavedGames.DeleteSavedGame(savedGame);
+                //Try deleting save, then opening new save. A failed open hands no save to delete.
+                if (savedGame != null)
+                    GameServices.SavedGames.DeleteSavedGame(savedGame);
                 OpenSavedGame();
             }
         }
@@ -386,7 +387,7 @@ public class GameServicesHandler : Persistent
                     if (iAttemptsToCloudWriteRemaining > 0)
                     {
                         iAttemptsToCloudWriteRemaining--;
-                        ReadSavedGame(mySavedGame);
+                        WriteToCloud(true);
                     }
                     bAttemptCloudWrite = false;
                 }
@@ -531,6 +532,8 @@ public class GameServicesHandler : Persistent
             // twice.
             if (!bTimespanManuallyPaused)
                 timespanPlayedTime += DateTime.Now - timePlayStarted;
+            // Counted up to here, so a save or manual pause before resuming adds nothing again.
+            timePlayStarted = DateTime.Now;
         }
         else
         {

@@ -675,14 +675,12 @@ public class UIManager : Persistent
         {
             // The first banner that has a button keeps its Animator; the flash animation on later
             // buttons starts at that animator's normalized time so every button flashes in step.
-            if (iDeathScreenBannerIndicator == 0)
+            if (animFirstBannerButton == null)
             {
                 animFirstBannerButton = chosenBanner.GetChild(4).GetComponent<Animator>();
             }
             else
             {
-                // If the first banner has no PixelButton, animFirstBannerButton is still null from
-                // EndGame when this line runs.
                 chosenBanner.GetChild(4).GetComponent<Animator>().Play("ButtonFlash", 0, animFirstBannerButton.GetCurrentAnimatorStateInfo(0).normalizedTime);
             }
         }

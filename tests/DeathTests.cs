@@ -201,6 +201,7 @@ public class DeathTests : SceneTest
         Do("click Banner_RewardedAdDoubleCoins(Clone)/Content/PixelButton DeathScreenBanner.ShowRewardedVideo DoubleCoins", "wait 1");
         Assert.Contains("ADS: rewarded video DoubleCoins finished, reward 2 DoubleCoins", Log);
         Assert.Equal(iStash + iEarned + "", TextOf("UI/Scoring/CoinStash"));
+        Assert.Equal(2 * iEarned + "", TextOf("UI/DeathScreen/Stats/Coins/Value"));
 
         Launch();
         Assert.Equal(iStash + iEarned + "", TextOf("UI/Scoring/CoinStash"));

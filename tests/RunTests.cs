@@ -75,6 +75,8 @@ public class RunTests : SceneTest
         Assert.False(Shown("Zombie_Heavy(Clone)/Zombie/Model_Calm"));
         Assert.True(Shown("Zombie_Heavy(Clone)/Zombie/Model_Enraged"));
         Assert.Equal(3.75f, heavy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed);
+        Do("hit Zombies/Zombie_Heavy(Clone)/Zombie Bullet 1");
+        Assert.Equal(3.75f, heavy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed);
 
         Do("wait 1.5");
         Assert.Contains("ANIM Zombie: bIsArming = true", Log);
@@ -158,8 +160,11 @@ public class RunTests : SceneTest
         Assert.StartsWith("Fish_", level.transform.Find("FishSpawn").GetChild(0).name);
         Assert.False(Shown("FireWallParent/Pivot/FireWall"));
         Assert.Equal(new Vector3(0f, 0f, 50f), Find("FireWallParent").transform.position);
+        // The wall kindled on arriving at the first level was still waiting its 3 s; the load dropped it.
+        Do("wait 1");
+        Assert.False(Shown("FireWallParent/Pivot/FireWall"));
 
-        Do("wait 7.5");
+        Do("wait 6.5");
         Assert.Equal(level.transform.position, Find("Humans/[0]").transform.position);
         Assert.Equal("2", TextOf("UI/Scoring/InGameScore/Wave"));
         Assert.Equal(Enumerable.Repeat("Standard", 12), ZombieKinds());

@@ -30,9 +30,25 @@ public class SelectTests : SceneTest
     static void BackToChars(string strButtonAndMethod) => Do("click " + SkinUI + "/" + strButtonAndMethod,
         "click " + SkinUI + " CharacterSelect.DisplayCharacterOptions false", "wait 1");
 
+    // The next launch with a saved selection whose name no asset has any more: the first asset is loaded instead.
+    void LaunchWithSavedSelection(string strKey, string strIndex, string strName)
+    {
+        string strEntry = null;
+        Scene.saveData.Load(strKey, ref strEntry);
+        string[] arrFields = strEntry.Split('_');
+        arrFields[0] = strIndex;
+        arrFields[1] = strName;
+        Scene.saveData.Save(strKey, string.Join("_", arrFields));
+        Scene.saveData.WriteValues();
+        Launch();
+    }
+
     [Fact]
     public void CharacterCarouselSwipesSelectsAndRandomisesAmongUnlocked()
     {
+        LaunchWithSavedSelection("CharacterSelect", "2", "Gone");
+        Assert.Equal("Runner(Clone)", Player);
+        Assert.Equal("000", CharacterSelect.instance.strSelectedCharacter);
         Do(OpenChars, "wait 1", "drag 1200 1100");
         Assert.Equal("GRANNY, THE UNSTOPPABLE", TextOf(CharUI + "/Name"));
         Assert.False(Shown(CharUI + "/SelectButton"));
@@ -70,8 +86,11 @@ public class SelectTests : SceneTest
     [Fact]
     public void SkinCarouselSwipesSelectsAndRandomisesAmongUnlocked()
     {
+        LaunchWithSavedSelection("CharacterSkinSelect", "3", "Gone");
+        Assert.Equal("000", CharacterSkinSelect.instance.strSelectedSkin);
         Assert.False(Shown(SkinsButton));
         OpenSkins();
+        Assert.Equal("CLASSIC", TextOf(SkinUI + "/Name"));
         Do("drag 1200 1100");
         Assert.Equal("PIRATE", TextOf(SkinUI + "/Name"));
         Assert.False(Shown(SkinUI + "/SelectButton"));

@@ -83,6 +83,11 @@ public class SmallTests : SceneTest
         string strAd = string.Join("|", Host.LogLines.Where(s => s.StartsWith("AUDIO BGMusic: mute") || s.StartsWith("ADS: show")));
         Assert.Equal("AUDIO BGMusic: mute on|ADS: show rewarded video FreeGift|AUDIO BGMusic: mute off", strAd);
         Assert.False(music.mute);
+        // With ad showing switched off in the scene the gift comes without an ad, and the music plays on.
+        AdManager.instance.bCanShowAds = false;
+        Do("click AdManager AdManager.ShowRewardedVideo FreeGift", "wait 1");
+        Assert.Equal("2", TextOf("UI/LootboxScreen/Count"));
+        Assert.False(music.mute);
 
         Do("click UI/DeathScreen/RestartButton GameOverseer.RestartLevel", "click UI/DeathScreen/RestartButton UIManager.EndGame");
         Assert.Equal("trigLootboxAvailable", AnimatorOf(Find("UI/Home/LootboxButton").transform).LastTrigger);

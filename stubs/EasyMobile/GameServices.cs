@@ -159,7 +159,7 @@ namespace EasyMobile
 
             public static void DeleteSavedGame(SavedGame savedGame)
             {
-                // The game calls this with the null it got from a failed open.
+                // A null saved game, or none signed in, deletes nothing.
                 if (savedGame == null || !bSignedIn)
                 {
                     Debug.Log("CLOUD: nothing deleted");
