@@ -159,8 +159,8 @@ namespace EasyMobile
 
             public static void DeleteSavedGame(SavedGame savedGame)
             {
-                // A null saved game, or none signed in, deletes nothing.
-                if (savedGame == null || !bSignedIn)
+                // Signed out, nothing is deleted.
+                if (!bSignedIn)
                 {
                     Debug.Log("CLOUD: nothing deleted");
                     return;
