@@ -377,7 +377,7 @@ public class CharacterSkinSelect : Persistent
     {
         // The new customisation target is instantiated as the last child. The copy loop reads
         // transforms from child 0, and the cleanup destroys every child except this last one.
-        Transform objectChildren = Instantiate(gameObjectCustomisationTarget, customizationParent.position, customizationParent.rotation, customizationParent).transform;
+        Transform transformNewCustomisationTarget = Instantiate(gameObjectCustomisationTarget, customizationParent.position, customizationParent.rotation, customizationParent).transform;
 
         // Update the body mesh
         if (selectedSkin.mat != null)
@@ -419,17 +419,17 @@ public class CharacterSkinSelect : Persistent
 
         Transform objectToCopyFrom = customizationParent.GetChild(0);
 
-        int iIterations = objectChildren.childCount;
+        int iIterations = transformNewCustomisationTarget.childCount;
 
         // Transforms are copied by child index. The old and new targets must have the same child
         // layout, or GetChild throws.
         for(int i = 0; i < iIterations; i++)
         {
-            objectChildren.GetChild(i).position = objectToCopyFrom.GetChild(i).position;
+            transformNewCustomisationTarget.GetChild(i).position = objectToCopyFrom.GetChild(i).position;
 
-            objectChildren.GetChild(i).rotation = objectToCopyFrom.GetChild(i).rotation;
+            transformNewCustomisationTarget.GetChild(i).rotation = objectToCopyFrom.GetChild(i).rotation;
 
-            objectChildren.GetChild(i).localScale = objectToCopyFrom.GetChild(i).localScale;
+            transformNewCustomisationTarget.GetChild(i).localScale = objectToCopyFrom.GetChild(i).localScale;
         }
 
         // Clean up old items  

@@ -104,14 +104,14 @@ public class EnvironmentSelect : Persistent
 
 			fCarouselPosition = attachedSlideCarousel.fRelativePosition * 2.0f * fListWidth / iScreenWidth;
 
-			int iDifferenceInCities = iPreviousEnvironmentPointer + Mathf.RoundToInt(fCarouselPosition);
+			int iComparePosition = iPreviousEnvironmentPointer + Mathf.RoundToInt(fCarouselPosition);
 
 
-			if (iDifferenceInCities != iSelectedEnvironmentPointer)
+			if (iComparePosition != iSelectedEnvironmentPointer)
 			{
-				if (iDifferenceInCities < iSelectedEnvironmentPointer && iSelectedEnvironmentPointer - 1 >= 0)
+				if (iComparePosition < iSelectedEnvironmentPointer && iSelectedEnvironmentPointer - 1 >= 0)
 					iSelectedEnvironmentPointer--;
-				else if (iDifferenceInCities > iSelectedEnvironmentPointer && iSelectedEnvironmentPointer < lstEnvironments.Length - 1)
+				else if (iComparePosition > iSelectedEnvironmentPointer && iSelectedEnvironmentPointer < lstEnvironments.Length - 1)
 					iSelectedEnvironmentPointer++;
 			}
 		}

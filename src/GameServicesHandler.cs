@@ -469,9 +469,9 @@ public class GameServicesHandler : Persistent
             {
                 string strSaveStatePath = System.IO.Path.Combine(Application.persistentDataPath, "ZombiePanicSaveData.txt");
                 // Sends the local file unchanged; it is decoded only for debug logging.
-                string json = System.IO.File.ReadAllText(strSaveStatePath, mainEncoding);
+                string strSaveFileData = System.IO.File.ReadAllText(strSaveStatePath, mainEncoding);
 
-                byte[] data = mainEncoding.GetBytes(json);
+                byte[] data = mainEncoding.GetBytes(strSaveFileData);
                 if (bDebug)
                 {
                     string strEncryptedData = mainEncoding.GetString(data);
