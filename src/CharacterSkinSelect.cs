@@ -104,7 +104,7 @@ public class CharacterSkinSelect : Persistent
         // fListWidth / iScreenWidth items. With fListWidth = width / -150, that is
         // -fRelativePosition / 75 regardless of screen size, so a 75 pixel drag to the left
         // advances one skin.
-        fListWidth = iScreenWidth / (-15.0f * 10.0f);
+        fListWidth = iScreenWidth / -150f;
 
         // For 7 displayed items this gives 4, a 1-based middle slot. The carousel destroy checks
         // compare the pointer against it.

@@ -64,7 +64,7 @@ public abstract class EnemyBehaviour : MonoBehaviour
         if (bAllowRewards)
         {
             // A normal kill pays iCoinValue / 1.25 coins as a float, so a value of 5 pays 4.
-            CoinSaver.instance.UpdateCoinStash((float)iCoinValue / 1.25f);
+            CoinSaver.instance.UpdateCoinStash(iCoinValue / 1.25f);
 
             GameSceneManager.instance.iPlayerScore += iPointValue;
             GameSceneManager.instance.textPlayerScore.text = GameSceneManager.instance.iPlayerScore.ToString();
@@ -84,9 +84,9 @@ public abstract class EnemyBehaviour : MonoBehaviour
         {
             // The trailing / 1f leaves the value unchanged, so the score is paid in full and only
             // the coins are reduced.
-            CoinSaver.instance.UpdateCoinStash((float)iCoinValue / fPointsDivideModifier / 1f);
+            CoinSaver.instance.UpdateCoinStash(iCoinValue / fPointsDivideModifier / 1f);
 
-            GameSceneManager.instance.iPlayerScore += Mathf.FloorToInt((float)iPointValue / 1f);
+            GameSceneManager.instance.iPlayerScore += Mathf.FloorToInt(iPointValue / 1f);
             GameSceneManager.instance.textPlayerScore.text = GameSceneManager.instance.iPlayerScore.ToString();
         }
        

@@ -154,8 +154,6 @@ public class Enemy_ZombieThrower : EnemyBehaviour
 
         transformThrowableTarget = null;
         throwTargetBehaviour = null;
-        transformThrowableTarget = null;
-        throwTargetBehaviour = null;
 
         // The timestamp is set in the future, so the next search waits for the cooldown plus the
         // interval.

@@ -281,11 +281,8 @@ public class EnvironmentSelect : Persistent
 			strSelectedEnvironment = strDataSegments[1];
 			try
 			{
-				bool bSuccessfulParse = false;
 				bRandomiseEnv = false;
-				bSuccessfulParse = bool.TryParse(strDataSegments[3], out bRandomiseEnv);
-
-				if (bSuccessfulParse)
+				if (bool.TryParse(strDataSegments[3], out bRandomiseEnv))
 				{
 					toggleRandomiseEnv.isOn = bRandomiseEnv;
 					bLastRandomiseEnv = bRandomiseEnv;

@@ -123,14 +123,14 @@ public class UIManager : Persistent
         iScreenWidth = Camera.main.pixelWidth;
 
         //ADJUST SELECT BUTTON POSITIONS DEPENDING ON SCREEN RESOLUTION
-        if ((float)iScreenWidth / (float)iScreenHeight <= fPointAtWhichToAdjustHomeScreenButtonPlacements)
+        if ((float)iScreenWidth / iScreenHeight <= fPointAtWhichToAdjustHomeScreenButtonPlacements)
         {
-            if ((float)iScreenWidth / (float)iScreenHeight <= 1.32f)
+            if ((float)iScreenWidth / iScreenHeight <= 1.32f)
             {
                 transformCharSelectButton.localPosition = new Vector3(20, 70, 0);
                 transformEnvSelectButton.localPosition = new Vector3(-20, 70, 0);
             }
-            else if ((float)iScreenWidth / (float)iScreenHeight <= 1.42f)
+            else if ((float)iScreenWidth / iScreenHeight <= 1.42f)
             {
                 transformCharSelectButton.localPosition = new Vector3(0, 70, 0);
                 transformEnvSelectButton.localPosition = new Vector3(0, 70, 0);
@@ -212,12 +212,12 @@ public class UIManager : Persistent
         else
         {
             GameSceneManager.instance.OnPlayerDeath(strLastCauseOfDeath);
-            Player_Movement.instance.GetComponent<Player_Movement>().enabled = false;
+            Player_Movement.instance.enabled = false;
             WeaponManager.instance.ClearWeapon();
         }
 
         // Movement is disabled in both branches; OnReviveConfirmed turns it back on.
-        Player_Movement.instance.GetComponent<Player_Movement>().enabled = false;
+        Player_Movement.instance.enabled = false;
     }
 
     //ReviveScreen
@@ -261,7 +261,7 @@ public class UIManager : Persistent
         Player_Movement.instance.transform.parent.position = EnvironmentLoader.instance.lstLoadedLevels[0].transform.position;
         Invoke("DisablePlayerProtection", 3.0f);
 
-        Player_Movement.instance.GetComponent<Player_Movement>().enabled = true;
+        Player_Movement.instance.enabled = true;
         WeaponManager.instance.RenewCurrentWeapon();
 
         EnvironmentLoader.instance.gameobjNavMesh.SetActive(true);
@@ -297,7 +297,7 @@ public class UIManager : Persistent
         AdManager.instance.interstitialReward = AdManager.interstitialRewardChoices.none;
 
         GameSceneManager.instance.OnPlayerDeath(strLastCauseOfDeath);
-        Player_Movement.instance.GetComponent<Player_Movement>().enabled = false;
+        Player_Movement.instance.enabled = false;
         WeaponManager.instance.ClearWeapon();
 
         gObjReviveScreen.SetActive(false);
