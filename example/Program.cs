@@ -1,5 +1,5 @@
 // The host's part: sets what the device and the ad/sign-in services answer, builds the scene, then
-// turns typed lines into frames, clicks, touches and contacts (the commands of design.md).
+// turns typed lines into frames, clicks, touches and contacts (the commands the README lists).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,7 +87,7 @@ public static class Commands
     // True when a frame should follow.
     static bool Run(List<string> words)
     {
-        string Arg(int i) => i < words.Count ? words[i] : throw new ArgumentException("missing argument " + i + " (see design.md)");
+        string Arg(int i) => i < words.Count ? words[i] : throw new ArgumentException("missing argument " + i + " (see the README)");
         switch (words[0])
         {
             case "click": Click(Object(Arg(1)), Arg(2), words.Count > 3 ? string.Join(" ", words.Skip(3)) : null); break;

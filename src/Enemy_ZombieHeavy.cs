@@ -116,11 +116,11 @@ public class Enemy_ZombieHeavy : EnemyBehaviour
                 string sZombieType = string.Empty;
                 if (bThrowInitialised)
                 {
+                    // Reports as a thrower kill if it was still flying when it touched the player.
                     sZombieType = "Zombie_Thrower";
                 }
                 else
                 {
-                    // Reports as a thrower kill if it was still flying when it touched the player.
                     sZombieType = "Zombie_Heavy";
                 }
 
